@@ -1,0 +1,160 @@
+/*
+ * Reads the fields of a saved connection from the current row of a data reader and turns raw
+ * column values into the types the management interface uses. Each reader looks its column up by
+ * name, so column order in the query does not matter, but each column must be in the result.
+ * Optional columns give null when NULL. Target languages are split from a comma-separated string.
+ * Parameters, rules and import settings are deserialized from XML, the parameters after
+ * decryption.
+ */
+using System;
+using System.Data.Common;
+using RentaZo.CP.Common;
+using RentaZo.CP.Common.MgtInterface;
+
+namespace RentaZo.CP.Server.Data.Extension
+{
+    internal static class DbDataReaderExtension
+    {
+        #region const string
+
+        /// <summary>
+        /// Column names the readers below look up; a renamed column in the schema must be renamed
+        /// here too.
+        /// </summary>
+        private const string guidColumnName = "Guid";
+        private const string nameColumnName = "Name";
+        private const string descriptionColumnName = "Description";
+        private const string updateMethodColumnName = "UpdateMethod";
+        private const string connectorIdColumnName = "ConnectorId";
+        private const string authIdColumnName = "AuthId";
+        private const string sourceLangCodeColumnName = "SourceLangCode";
+        private const string targetLangCodesColumnName = "TargetLangCodes";
+        private const string connectionParamsCodeColumnName = "ConnectionParams";
+        private const string contentRulesColumnName = "ContentRules";
+        private const string importSettingsColumnName = "ImportSettings";
+
+        #endregion
+
+        /// <summary>
+        /// Guid, Name and ConnectorId are read without a null check, so every row is expected to
+        /// hold a value in these columns.
+        /// </summary>
+        public static Guid GetConnectionGuid(this DbDataReader rdr)
+        {
+            int guidOrdinal = rdr.GetOrdinal(guidColumnName);
+            Guid connGuid = rdr.GetGuid(guidOrdinal);
+            return connGuid;
+        }
+
+        public static string GetConnectionName(this DbDataReader rdr)
+        {
+            int nameOrdinal = rdr.GetOrdinal(nameColumnName);
+            string connName = rdr.GetString(nameOrdinal);
+            return connName;
+        }
+
+        public static string GetConnectionDescription(this DbDataReader rdr)
+        {
+            int descriptionOrdinal = rdr.GetOrdinal(descriptionColumnName);
+            string connDescription = rdr.IsDBNull(descriptionOrdinal) ? null : rdr.GetString(descriptionOrdinal);
+            return connDescription;
+        }
+
+        public static UpdateMethod GetUpdateMethod(this DbDataReader rdr)
+        {
+            int updateMethodOrdinal = rdr.GetOrdinal(updateMethodColumnName);
+            // Only the byte 0 maps to Manual; any other value, not just 1, becomes Auto.
+            UpdateMethod updateMethod = rdr.GetByte(updateMethodOrdinal) == 0 ? UpdateMethod.Manual : UpdateMethod.Auto;
+            return updateMethod;
+        }
+
+        public static string GetAuthId(this DbDataReader rdr)
+        {
+            int authIndOrdinal = rdr.GetOrdinal(authIdColumnName);
+            if (!rdr.IsDBNull(authIndOrdinal))
+            {
+                return rdr.GetString(authIndOrdinal);
+            }
+            return null;
+        }
+
+        public static string GetConnectorId(this DbDataReader rdr)
+        {
+            int ConnectorIdOrdinal = rdr.GetOrdinal(connectorIdColumnName);
+            return rdr.GetString(ConnectorIdOrdinal);
+        }
+
+        public static string GetSourceLangCode(this DbDataReader rdr)
+        {
+            int sourceLangCodeOrdinal = rdr.GetOrdinal(sourceLangCodeColumnName);
+            if (!rdr.IsDBNull(sourceLangCodeOrdinal))
+            {
+                return rdr.GetString(sourceLangCodeOrdinal);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Splits the stored comma-separated list into codes with GetLangs, while
+        /// GetTargetLangCodesString returns the same text unsplit.
+        /// </summary>
+        public static string[] GetTargetLangCodes(this DbDataReader rdr)
+        {
+            int targetLangCodesOrdinal = rdr.GetOrdinal(targetLangCodesColumnName);
+            if (!rdr.IsDBNull(targetLangCodesOrdinal))
+            {
+                return rdr.GetString(targetLangCodesOrdinal).GetLangs();
+            }
+            return null;
+        }
+
+        public static string GetTargetLangCodesString(this DbDataReader rdr)
+        {
+            int targetLangCodesOrdinal = rdr.GetOrdinal(targetLangCodesColumnName);
+            if (!rdr.IsDBNull(targetLangCodesOrdinal))
+            {
+                return rdr.GetString(targetLangCodesOrdinal);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The stored text goes through Decrypt, which leaves text that already begins with the
+        /// plain parameter XML root unchanged, so both plain and encrypted rows deserialize.
+        /// </summary>
+        public static ConnectionParam[] GetConnectionParams(this DbDataReader rdr)
+        {
+            //Needs decryption...
+            int connParamsCodeOrdinal = rdr.GetOrdinal(connectionParamsCodeColumnName);
+            if (!rdr.IsDBNull(connParamsCodeOrdinal))
+            {
+                return XmlSerializationHelper.DeserializeArray<ConnectionParam>(rdr.GetString(connParamsCodeOrdinal).Decrypt());
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// ContentRules and ImportSettings are stored as plain XML in ntext columns and are
+        /// deserialized without decryption.
+        /// </summary>
+        public static ContentRules GetContentRules(this DbDataReader rdr)
+        {
+            int contentRulesOrdinal = rdr.GetOrdinal(contentRulesColumnName);
+            if (!rdr.IsDBNull(contentRulesOrdinal))
+            {
+                return XmlSerializationHelper.DeserializeObject<ContentRules>(rdr.GetString(contentRulesOrdinal));
+            }
+            return null;
+        }
+
+        public static ImportSettings GetImportSettings(this DbDataReader rdr)
+        {
+            int importSettingsOrdinal = rdr.GetOrdinal(importSettingsColumnName);
+            if (!rdr.IsDBNull(importSettingsOrdinal))
+            {
+                return XmlSerializationHelper.DeserializeObject<ImportSettings>(rdr.GetString(importSettingsOrdinal));
+            }
+            return null;
+        }
+    }
+}
