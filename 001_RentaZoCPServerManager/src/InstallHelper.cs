@@ -15,8 +15,6 @@ namespace RentaZo.CP.ServerManager
     using System.Linq;
     using Bridarix.Utils.Security;
     using RentaZo.CP;
-    using RentaZo.CP.ServerManager.Controllers;
-    using RentaZo.Collector;
     using RentaZo.CP.Common;
 
     using System.DirectoryServices;
