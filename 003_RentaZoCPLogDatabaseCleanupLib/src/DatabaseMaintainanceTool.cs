@@ -28,7 +28,7 @@ namespace RentaZo.CP.LogDatabaseCleanup.Lib
         public void Repair(bool unsafePurge)
         {
             var backupFilePath = Path.Combine(Path.GetDirectoryName(databaseFilePath), Path.GetFileNameWithoutExtension(databaseFilePath)
-                + "_backup_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + Path.GetExtension(databaseFilePath));
+                + "_backup_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + Path.GetExtension(databaseFilePath));
             var engine = new SqlCeEngine("Data Source=" + databaseFilePath);
 
             RunStep("Backing up the database to " + backupFilePath, () =>
