@@ -401,11 +401,14 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             CloneOptions cloneOptions = new CloneOptions()
             {
-                CredentialsProvider = ((url, user, cred) => credentialsProvider.GetCredentials()),
-                OnProgress = ProgressHandler,
-                OnTransferProgress = TransferProgressHandler,
+                FetchOptions =
+                {
+                    CredentialsProvider = ((url, user, cred) => credentialsProvider.GetCredentials()),
+                    OnProgress = ProgressHandler,
+                    OnTransferProgress = TransferProgressHandler,
+                    OnUpdateTips = UpdateTipsHandler
+                },
                 OnCheckoutProgress = CheckoutProgressHandler,
-                OnUpdateTips = UpdateTipsHandler,
                 Checkout = false
             };
 
