@@ -5,259 +5,253 @@
  * Repair rebuilds the file table by table from the rows that can be read, Compact runs VACUUM.
  */
 using System.Collections.Generic;
-using System.Data.Common;
 using System.IO;
 using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
-    public enum RepairOption
-    {
-        /// <summary>
-        /// Rows on pages that cannot be read are dropped.
-        /// </summary>
-        DeleteCorruptedRows,
-        /// <summary>
-        /// Every row is kept, or the repair fails and the database is left as it was.
-        /// </summary>
-        RecoverAllOrFail
-    }
+	public enum RepairOption
+	{
+		/// <summary>
+		/// Rows on pages that cannot be read are dropped.
+		/// </summary>
+		DeleteCorruptedRows,
+		/// <summary>
+		/// Every row is kept, or the repair fails and the database is left as it was.
+		/// </summary>
+		RecoverAllOrFail
+	}
 
-    public class SqlCeEngine
-    {
-        private const int SQLITE_CORRUPT = 11;
+	public class SqlCeEngine
+	{
+		private const int SQLITE_CORRUPT = 11;
 
-        private readonly string databaseFilePath;
+		private readonly string databaseFilePath;
 
-        public SqlCeEngine(string connectionString)
-        {
-            databaseFilePath = GetDataSource(connectionString);
-        }
+		public SqlCeEngine(string connectionString)
+		{
+			databaseFilePath = SqlCeConnection.GetDataSource(connectionString);
+		}
 
-        /// <summary>
-        /// True when SQLite's integrity check finds nothing wrong.
-        /// </summary>
-        public bool Verify()
-        {
-            using (var connection = Open(databaseFilePath, SqliteOpenMode.ReadOnly))
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = "PRAGMA integrity_check";
-                try
-                {
-                    return "ok".Equals(command.ExecuteScalar());
-                }
-                catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT)
-                {
-                    return false;
-                }
-            }
-        }
+		/// <summary>
+		/// True when SQLite's integrity check finds nothing wrong.
+		/// </summary>
+		public bool Verify()
+		{
+			using (var connection = Open(databaseFilePath, SqliteOpenMode.ReadOnly))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "PRAGMA integrity_check";
+				try
+				{
+					return "ok".Equals(command.ExecuteScalar());
+				}
+				catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT)
+				{
+					return false;
+				}
+			}
+		}
 
-        /// <summary>
-        /// Writes a new database from the schema and the readable rows of this one, to the data
-        /// source of connectionString, or over this database when it is null.
-        /// </summary>
-        public void Repair(string connectionString, RepairOption options)
-        {
-            var targetPath = connectionString == null ? databaseFilePath : GetDataSource(connectionString);
-            var newPath = targetPath + ".repair";
-            File.Delete(newPath);
-            try
-            {
-                using (var source = Open(databaseFilePath, SqliteOpenMode.ReadOnly))
-                using (var target = Open(newPath, SqliteOpenMode.ReadWriteCreate))
-                {
-                    var objects = new List<KeyValuePair<string, string>>();
-                    using (var command = source.CreateCommand())
-                    {
-                        command.CommandText = "SELECT type, name, sql FROM sqlite_master WHERE sql IS NOT NULL ORDER BY type <> 'table'";
-                        using (var reader = command.ExecuteReader())
-                        {
-                            while (reader.Read())
-                            {
-                                objects.Add(new KeyValuePair<string, string>(reader.GetString(0) == "table" ? reader.GetString(1) : null, reader.GetString(2)));
-                            }
-                        }
-                    }
+		/// <summary>
+		/// Writes a new database from the schema and the readable rows of this one, to the data
+		/// source of connectionString, or over this database when it is null.
+		/// </summary>
+		public void Repair(string connectionString, RepairOption options)
+		{
+			var targetPath = connectionString == null ? databaseFilePath : SqlCeConnection.GetDataSource(connectionString);
+			var newPath = targetPath + ".repair";
+			File.Delete(newPath);
+			try
+			{
+				using (var source = Open(databaseFilePath, SqliteOpenMode.ReadOnly))
+				using (var target = Open(newPath, SqliteOpenMode.ReadWriteCreate))
+				{
+					var objects = new List<KeyValuePair<string, string>>();
+					using (var command = source.CreateCommand())
+					{
+						command.CommandText = "SELECT type, name, sql FROM sqlite_master WHERE sql IS NOT NULL ORDER BY type <> 'table'";
+						using (var reader = command.ExecuteReader())
+						{
+							while (reader.Read())
+							{
+								objects.Add(new KeyValuePair<string, string>(reader.GetString(0) == "table" ? reader.GetString(1) : null, reader.GetString(2)));
+							}
+						}
+					}
 
-                    using (var transaction = target.BeginTransaction())
-                    {
-                        // Tables come first and get their rows before indexes, views and triggers
-                        // are made. sqlite_sequence is made by SQLite itself with the first
-                        // AUTOINCREMENT table, so only its rows are copied, last, over the ones the copy left.
-                        foreach (var o in objects)
-                        {
-                            if (o.Key != "sqlite_sequence")
-                            {
-                                Execute(target, o.Value);
-                            }
-                            if (o.Key != null && o.Key != "sqlite_sequence")
-                            {
-                                CopyRows(source, target, o.Key, options);
-                            }
-                        }
-                        if (objects.Exists(o => o.Key == "sqlite_sequence"))
-                        {
-                            Execute(target, "DELETE FROM sqlite_sequence");
-                            CopyRows(source, target, "sqlite_sequence", options);
-                        }
-                        transaction.Commit();
-                    }
-                }
-                File.Copy(newPath, targetPath, true);
-            }
-            finally
-            {
-                File.Delete(newPath);
-            }
-        }
+					using (var transaction = target.BeginTransaction())
+					{
+						// Tables come first and get their rows before indexes, views and triggers
+						// are made. sqlite_sequence is made by SQLite itself with the first
+						// AUTOINCREMENT table, so only its rows are copied, last, over the ones the copy left.
+						foreach (var o in objects)
+						{
+							if (o.Key != "sqlite_sequence")
+							{
+								Execute(target, o.Value);
+							}
+							if (o.Key != null && o.Key != "sqlite_sequence")
+							{
+								CopyRows(source, target, o.Key, options);
+							}
+						}
+						if (objects.Exists(o => o.Key == "sqlite_sequence"))
+						{
+							Execute(target, "DELETE FROM sqlite_sequence");
+							CopyRows(source, target, "sqlite_sequence", options);
+						}
+						transaction.Commit();
+					}
+				}
+				File.Copy(newPath, targetPath, true);
+			}
+			finally
+			{
+				File.Delete(newPath);
+			}
+		}
 
-        /// <summary>
-        /// Compacts this database in place when connectionString is null, else into its data source.
-        /// </summary>
-        public void Compact(string connectionString)
-        {
-            using (var connection = Open(databaseFilePath, SqliteOpenMode.ReadWrite))
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = "VACUUM";
-                if (connectionString != null)
-                {
-                    command.CommandText = "VACUUM INTO @path";
-                    command.Parameters.AddWithValue("@path", GetDataSource(connectionString));
-                }
-                command.ExecuteNonQuery();
-            }
-        }
+		/// <summary>
+		/// Compacts this database in place when connectionString is null, else into its data source.
+		/// </summary>
+		public void Compact(string connectionString)
+		{
+			using (var connection = Open(databaseFilePath, SqliteOpenMode.ReadWrite))
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = "VACUUM";
+				if (connectionString != null)
+				{
+					command.CommandText = "VACUUM INTO @path";
+					command.Parameters.AddWithValue("@path", SqlCeConnection.GetDataSource(connectionString));
+				}
+				command.ExecuteNonQuery();
+			}
+		}
 
-        private static string GetDataSource(string connectionString)
-        {
-            return (string)new DbConnectionStringBuilder { ConnectionString = connectionString }["Data Source"];
-        }
+		private static SqliteConnection Open(string path, SqliteOpenMode mode)
+		{
+			// Without pooling the file is closed when the connection is, so it can be replaced.
+			var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Mode = mode, Pooling = false }.ToString());
+			connection.Open();
+			return connection;
+		}
 
-        private static SqliteConnection Open(string path, SqliteOpenMode mode)
-        {
-            // Without pooling the file is closed when the connection is, so it can be replaced.
-            var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Mode = mode, Pooling = false }.ToString());
-            connection.Open();
-            return connection;
-        }
+		private static void Execute(SqliteConnection connection, string sql)
+		{
+			using (var command = connection.CreateCommand())
+			{
+				command.CommandText = sql;
+				command.ExecuteNonQuery();
+			}
+		}
 
-        private static void Execute(SqliteConnection connection, string sql)
-        {
-            using (var command = connection.CreateCommand())
-            {
-                command.CommandText = sql;
-                command.ExecuteNonQuery();
-            }
-        }
+		/// <summary>
+		/// Copies the rows of a table in rowid order. With DeleteCorruptedRows a damaged page ends
+		/// the read, and copying goes on from the first rowid that can be read again.
+		/// </summary>
+		private static void CopyRows(SqliteConnection source, SqliteConnection target, string table, RepairOption options)
+		{
+			long from = long.MinValue;
+			while (true)
+			{
+				try
+				{
+					using (var read = source.CreateCommand())
+					using (var insert = target.CreateCommand())
+					{
+						read.CommandText = "SELECT rowid, * FROM \"" + table + "\" WHERE rowid >= @from ORDER BY rowid";
+						read.Parameters.AddWithValue("@from", from);
+						using (var reader = read.ExecuteReader())
+						{
+							var values = new string[reader.FieldCount - 1];
+							for (int i = 1; i < reader.FieldCount; i++)
+							{
+								values[i - 1] = "@p" + i;
+								insert.Parameters.Add(new SqliteParameter("@p" + i, null));
+							}
+							insert.CommandText = "INSERT INTO \"" + table + "\" VALUES (" + string.Join(", ", values) + ")";
+							while (reader.Read())
+							{
+								for (int i = 1; i < reader.FieldCount; i++)
+								{
+									insert.Parameters[i - 1].Value = reader.GetValue(i);
+								}
+								insert.ExecuteNonQuery();
+								from = reader.GetInt64(0) + 1;
+							}
+						}
+					}
+					return;
+				}
+				catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT && options == RepairOption.DeleteCorruptedRows)
+				{
+					var next = NextReadableRowid(source, table, from);
+					if (next == null)
+					{
+						return;
+					}
+					from = next.Value;
+				}
+			}
+		}
 
-        /// <summary>
-        /// Copies the rows of a table in rowid order. With DeleteCorruptedRows a damaged page ends
-        /// the read, and copying goes on from the first rowid that can be read again.
-        /// </summary>
-        private static void CopyRows(SqliteConnection source, SqliteConnection target, string table, RepairOption options)
-        {
-            long from = long.MinValue;
-            while (true)
-            {
-                try
-                {
-                    using (var read = source.CreateCommand())
-                    using (var insert = target.CreateCommand())
-                    {
-                        read.CommandText = "SELECT rowid, * FROM \"" + table + "\" WHERE rowid >= @from ORDER BY rowid";
-                        read.Parameters.AddWithValue("@from", from);
-                        using (var reader = read.ExecuteReader())
-                        {
-                            var values = new string[reader.FieldCount - 1];
-                            for (int i = 1; i < reader.FieldCount; i++)
-                            {
-                                values[i - 1] = "@p" + i;
-                                insert.Parameters.Add(new SqliteParameter("@p" + i, null));
-                            }
-                            insert.CommandText = "INSERT INTO \"" + table + "\" VALUES (" + string.Join(", ", values) + ")";
-                            while (reader.Read())
-                            {
-                                for (int i = 1; i < reader.FieldCount; i++)
-                                {
-                                    insert.Parameters[i - 1].Value = reader.GetValue(i);
-                                }
-                                insert.ExecuteNonQuery();
-                                from = reader.GetInt64(0) + 1;
-                            }
-                        }
-                    }
-                    return;
-                }
-                catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT && options == RepairOption.DeleteCorruptedRows)
-                {
-                    var next = NextReadableRowid(source, table, from);
-                    if (next == null)
-                    {
-                        return;
-                    }
-                    from = next.Value;
-                }
-            }
-        }
+		/// <summary>
+		/// The lowest rowid above from at which a read works again: the distance doubles until a
+		/// read works, then halves back, so the rows behind the damage are kept. Null when none.
+		/// </summary>
+		private static long? NextReadableRowid(SqliteConnection source, string table, long from)
+		{
+			long failing = from, step = 1, readable;
+			while (true)
+			{
+				readable = long.MaxValue - failing < step ? long.MaxValue : failing + step;
+				if (CanRead(source, table, readable))
+				{
+					break;
+				}
+				if (readable == long.MaxValue)
+				{
+					return null;
+				}
+				failing = readable;
+				step = step > long.MaxValue / 2 ? long.MaxValue : step * 2;
+			}
+			while (readable - failing > 1)
+			{
+				var middle = failing + (readable - failing) / 2;
+				if (CanRead(source, table, middle))
+				{
+					readable = middle;
+				}
+				else
+				{
+					failing = middle;
+				}
+			}
+			return readable;
+		}
 
-        /// <summary>
-        /// The lowest rowid above from at which a read works again: the distance doubles until a
-        /// read works, then halves back, so the rows behind the damage are kept. Null when none.
-        /// </summary>
-        private static long? NextReadableRowid(SqliteConnection source, string table, long from)
-        {
-            long failing = from, step = 1, readable;
-            while (true)
-            {
-                readable = long.MaxValue - failing < step ? long.MaxValue : failing + step;
-                if (CanRead(source, table, readable))
-                {
-                    break;
-                }
-                if (readable == long.MaxValue)
-                {
-                    return null;
-                }
-                failing = readable;
-                step = step > long.MaxValue / 2 ? long.MaxValue : step * 2;
-            }
-            while (readable - failing > 1)
-            {
-                var middle = failing + (readable - failing) / 2;
-                if (CanRead(source, table, middle))
-                {
-                    readable = middle;
-                }
-                else
-                {
-                    failing = middle;
-                }
-            }
-            return readable;
-        }
-
-        private static bool CanRead(SqliteConnection source, string table, long from)
-        {
-            using (var read = source.CreateCommand())
-            {
-                read.CommandText = "SELECT * FROM \"" + table + "\" WHERE rowid >= @from ORDER BY rowid LIMIT 1";
-                read.Parameters.AddWithValue("@from", from);
-                try
-                {
-                    using (var reader = read.ExecuteReader())
-                    {
-                        reader.Read();
-                    }
-                    return true;
-                }
-                catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT)
-                {
-                    return false;
-                }
-            }
-        }
-    }
+		private static bool CanRead(SqliteConnection source, string table, long from)
+		{
+			using (var read = source.CreateCommand())
+			{
+				read.CommandText = "SELECT * FROM \"" + table + "\" WHERE rowid >= @from ORDER BY rowid LIMIT 1";
+				read.Parameters.AddWithValue("@from", from);
+				try
+				{
+					using (var reader = read.ExecuteReader())
+					{
+						reader.Read();
+					}
+					return true;
+				}
+				catch (SqliteException e) when (e.SqliteErrorCode == SQLITE_CORRUPT)
+				{
+					return false;
+				}
+			}
+		}
+	}
 }
