@@ -258,7 +258,7 @@ namespace RentaZo.CP.Server.Data
         /// TimeStamps are compared as UTC. On an empty table MIN returns DBNull rather than a
         /// DateTime, and nothing is deleted.
         /// </summary>
-        public static void DeleteOldLogs(int dayCount, CancellationToken cancelDeleting)
+        public static void DeleteOldLogs(int dayCount, CancellationToken cancel)
         {
             DbCommand cmd = providerFactory.CreateCommand();
             cmd.Connection = SqlCeConnectionPool.Connection;
@@ -285,7 +285,7 @@ namespace RentaZo.CP.Server.Data
                 {
                     // Cancellation is checked only before each batch, so a running DELETE and its
                     // sleep always finish first.
-                    if (cancelDeleting.IsCancellationRequested)
+                    if (cancel.IsCancellationRequested)
                     {
                         break;
                     }
@@ -298,7 +298,7 @@ namespace RentaZo.CP.Server.Data
                 // The loop's last cut-off can stop up to a week short of lowerLimit, so this
                 // DELETE at lowerLimit removes the rest; in the example, entries 36 to 30 days
                 // old. It is skipped once cancellation is requested.
-                if (!cancelDeleting.IsCancellationRequested)
+                if (!cancel.IsCancellationRequested)
                 {
                     dateParam.Value = lowerLimit;
                     delCmd.ExecuteNonQuery();

@@ -63,8 +63,8 @@ namespace RentaZo.CP.Server.Data.Extension
         public static UpdateMethod GetUpdateMethod(this DbDataReader rdr)
         {
             int updateMethodOrdinal = rdr.GetOrdinal(updateMethodColumnName);
-            // Only the byte 0 maps to Manual; any other value, not just 1, becomes Auto.
-            UpdateMethod updateMethod = rdr.GetByte(updateMethodOrdinal) == 0 ? UpdateMethod.Manual : UpdateMethod.Auto;
+            // Only the byte 0 maps to DoNothing; any other value, not just 1, becomes Push.
+            UpdateMethod updateMethod = rdr.GetByte(updateMethodOrdinal) == 0 ? UpdateMethod.DoNothing : UpdateMethod.Push;
             return updateMethod;
         }
 
