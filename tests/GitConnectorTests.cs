@@ -2,7 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using LibGit2Sharp;
 using RentaZo.CP.Connectors.Git;
 using RentaZo.CP.Connectors.Interfaces;
@@ -159,6 +162,45 @@ namespace RentaZo.CP.Tests
             File.WriteAllText(workingFolder, "stray");
             e = Assert.Throws<ConnectorException>(() => connector.GetChildObjects("", connectionParams));
             Assert.Contains("where the remote repository can be cloned", e.Message);
+        }
+
+        [Fact]
+        public void RefusedCredentialsGiveUnauthorizedAccess()
+        {
+            // An HTTP remote on this machine that refuses every user name and password.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            int tries = 0;
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    if (context.Request.Headers["Authorization"] != null)
+                        tries++;
+                    context.Response.StatusCode = 401;
+                    context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"git\"");
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                ConnectionParam[] httpParams = new[] { new ConnectionParam(GitConnector.RepositoryUrlParam, "http://127.0.0.1:" + port + "/repo.git") }
+                    .Concat(connectionParams.Skip(1)).ToArray();
+
+                var e = Assert.Throws<Connectors.Interfaces.Exceptions.UnauthorizedAccessException>(() => connector.GetChildObjects("", httpParams));
+                Assert.Contains("refused the credentials", e.Message);
+                Assert.Equal(2, tries);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
 
         [Fact]

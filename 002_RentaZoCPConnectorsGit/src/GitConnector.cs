@@ -295,7 +295,14 @@ namespace RentaZo.CP.Connectors.Git
                     }
                     else
                     {
-                        repository = new GitClient.Repository(new Uri(url), workingFolder, credentialsFactory);
+                        // Asking the remote for its branches first tells refused credentials and an unknown branch apart.
+                        Uri remoteUrl = new Uri(url);
+                        if (!GitClient.Repository.GetBranchNames(remoteUrl, credentialsFactory).Contains(branch))
+                        {
+                            throw new ConnectorException(ConnectorId, "Branch", "The remote repository has no branch \"" + branch + "\".");
+                        }
+
+                        repository = new GitClient.Repository(remoteUrl, workingFolder, credentialsFactory);
                         repository.Clone();
                     }
 
