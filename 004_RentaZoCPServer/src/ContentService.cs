@@ -10,7 +10,6 @@ using RentaZo.CP.Common.ContentInterface.Faults;
 using RentaZo.CP.Connectors.Interfaces;
 using RentaZo.CP.Connectors.Interfaces.Exceptions;
 using RentaZo.CP.Server.Data;
-using RentaZo.CP.Server.Data.Sql;
 
 namespace RentaZo.CP.Server
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.ServiceModel;
 using System.Threading;
 using Bridarix.Utils;
-using RentaZo.CP.Common.CollectorInterface;
+using System.Diagnostics;
 using RentaZo.CP.Common.FileManagerInterface;
 using Bridarix.Utils.Application;
 using ICSharpCode.SharpZipLib.Zip;

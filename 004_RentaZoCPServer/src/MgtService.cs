@@ -16,6 +16,9 @@ using RentaZo.CP.Common.MgtInterface;
 using RentaZo.CP.Server.Data;
 using System.ServiceModel.Channels;
 using RentaZo.CP.Server.RentaZoCpCallbackService;
+using ConnectionInfo = RentaZo.CP.Common.MgtInterface.ConnectionInfo;
+using ConnectionParam = RentaZo.CP.Common.MgtInterface.ConnectionParam;
+using SvcAdapter = RentaZo.CP.Common.SvcAdapter;
 
 namespace RentaZo.CP.Server
 {
@@ -410,6 +413,18 @@ namespace RentaZo.CP.Server
 	#region Log
 	private void logEvent(CPLogSeverity severity, Exception e, OpContext opContext)
 	{
+		string connectionName = null, projectName = null;
+		if (opContext.ConnectionGuid != null || opContext.ProjectGuid != null)
+			ContentManager.GetConnectionAndProjectName(opContext.ConnectionGuid ?? Guid.Empty, opContext.ProjectGuid ?? Guid.Empty, out connectionName, out projectName);
+
+		try
+		{
+			CPLog.Write(severity, connectionName, projectName ?? opContext.ProjectName, opContext.OperationDesc + " " + e.Message, opContext.ToString());
+		}
+		catch (Exception logexc)
+		{
+			NonLocalizingServerExceptionHandler.Instance.ProcessException(logexc, "MgtService", true);
+		}
 	} 
 	#endregion
 

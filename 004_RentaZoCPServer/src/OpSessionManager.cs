@@ -102,7 +102,8 @@ namespace RentaZo.CP.Server
             return result;
         }
 
-		public TSessionType GetSession<TSessionType>(Guid sessionId, bool throwIfNoSessionFound)
+		/// <summary>With retainSession a missing session raises InvalidOpSessionException; without it the answer is null.</summary>
+		public TSessionType GetSession<TSessionType>(Guid sessionId, bool retainSession)
 			where TSessionType : class
 		{
 			OpSession baseS;
@@ -110,7 +111,7 @@ namespace RentaZo.CP.Server
 			{
 				if (!sessions.TryGetValue(sessionId, out baseS))
 				{
-					if (throwIfNoSessionFound)
+					if (retainSession)
 					{
 						throw new InvalidOpSessionException();
 					}

@@ -1,7 +1,7 @@
 namespace RentaZo.CP.WinServiceHost {
     using RentaZo.CP.Common;
     using RentaZo.CP.Common.MgtInterface;
-    using RentaZo.CP.Server.Common.Log;
+    using RentaZo.CP.Server;
     using RentaZo.CP.Server.Data;
     using System;
     using System.Collections.Generic;
@@ -27,7 +27,7 @@ namespace RentaZo.CP.WinServiceHost {
         public HealthCheckResult Check()
         {
             HealthCheckResult ret = new HealthCheckResult();
-            var conns = DAL.Instance.ListConnections();
+            var conns = DAL.ListConnections();
             // With no stored connections, ConnectionsCounts stays null, so the JSON carries null
             // rather than an empty object.
             if (conns.Length > 0)
