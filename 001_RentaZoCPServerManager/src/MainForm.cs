@@ -16,7 +16,7 @@ using RentaZo.Utils.Gui.Activator;
 
 namespace RentaZo.CP.ServerManager
 {
-	internal class MainForm : Form
+	public class MainForm : Form
 	{
 		private Label lblServer;
 		private Button btnStart;
