@@ -13,40 +13,40 @@ using Bridarix.Utils.Application;
 
 namespace RentaZo.CP.Server
 {
-	public class AppConfig : ConfigBase<AppConfig>
-	{
-		/// <summary>
-		/// The folder of the settings file, the database and the encryption key.
-		/// </summary>
-		public static readonly string DataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "rentaZo content connector server");
+    public class AppConfig : ConfigBase<AppConfig>
+    {
+        /// <summary>
+        /// The folder of the settings file, the database and the encryption key.
+        /// </summary>
+        public static readonly string DataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "rentaZo content connector server");
 
-		public WsIfConfig WsIfConfig_Content = new WsIfConfig { BaseAddress = "http://127.0.0.1:8180/RentaZoCPServices/" };
-		public WsIfConfig WsIfConfig_Mgt = new WsIfConfig { BaseAddress = "http://127.0.0.1:8181/RentaZoCPServices/" };
-		public bool UseHttps;
-		public string CertificateThumbprint;
+        public WsIfConfig WsIfConfig_Content = new WsIfConfig { BaseAddress = "http://127.0.0.1:8180/RentaZoCPServices/" };
+        public WsIfConfig WsIfConfig_Mgt = new WsIfConfig { BaseAddress = "http://127.0.0.1:8181/RentaZoCPServices/" };
+        public bool UseHttps;
+        public string CertificateThumbprint;
 
-		/// <summary>
-		/// 0 means not configured yet, and the log is not purged.
-		/// </summary>
-		public int DeleteLogsAfterThisManyDays;
-		public bool DisablePurge;
-		public string TempDir = Path.Combine(DataDir, "Temp");
-		public string ContentLogBasePath = Path.Combine(DataDir, "Reports");
-		public string FileManagerDir = Path.Combine(DataDir, "FileManager");
+        /// <summary>
+        /// 0 means not configured yet, and the log is not purged.
+        /// </summary>
+        public int DeleteLogsAfterThisManyDays;
+        public bool DisablePurge;
+        public string TempDir = Path.Combine(DataDir, "Temp");
+        public string ContentLogBasePath = Path.Combine(DataDir, "Reports");
+        public string FileManagerDir = Path.Combine(DataDir, "FileManager");
 
-		/// <summary>
-		/// The manager's elements that the server does not read (its API key settings), written
-		/// back unchanged by SaveConfig.
-		/// </summary>
-		[XmlAnyElement]
-		public XmlElement[] OtherSettings;
+        /// <summary>
+        /// The manager's elements that the server does not read (its API key settings), written
+        /// back unchanged by SaveConfig.
+        /// </summary>
+        [XmlAnyElement]
+        public XmlElement[] OtherSettings;
 
-		protected override string ConfigFilePath => Path.Combine(DataDir, "MemoQCPServerConfig.xml");
-	}
+        protected override string ConfigFilePath => Path.Combine(DataDir, "MemoQCPServerConfig.xml");
+    }
 
-	public class WsIfConfig
-	{
-		public IpFilterConfig IpFilterConfig = new IpFilterConfig();
-		public string BaseAddress;
-	}
+    public class WsIfConfig
+    {
+        public IpFilterConfig IpFilterConfig = new IpFilterConfig();
+        public string BaseAddress;
+    }
 }

@@ -13,92 +13,92 @@ using System.Text;
 
 namespace RentaZo.CP.Server.Security
 {
-	public static class DataProtection
-	{
-		private const int keySize = 32;
-		private static readonly string keyFilePath = Path.Combine(AppConfig.DataDir, "ConnectionParams.key");
-		private static readonly object sync = new object();
+    public static class DataProtection
+    {
+        private const int keySize = 32;
+        private static readonly string keyFilePath = Path.Combine(AppConfig.DataDir, "ConnectionParams.key");
+        private static readonly object sync = new object();
 
-		/// <summary>
-		/// Base64 of a random IV followed by the cipher text of plain's UTF-8 bytes.
-		/// </summary>
-		public static string Encrypt(string plain)
-		{
-			using (Aes aes = Aes.Create())
-			{
-				aes.Key = getKey();
-				aes.GenerateIV();
-				using (ICryptoTransform encryptor = aes.CreateEncryptor())
-				{
-					byte[] data = Encoding.UTF8.GetBytes(plain);
-					return Convert.ToBase64String(aes.IV.Concat(encryptor.TransformFinalBlock(data, 0, data.Length)).ToArray());
-				}
-			}
-		}
+        /// <summary>
+        /// Base64 of a random IV followed by the cipher text of plain's UTF-8 bytes.
+        /// </summary>
+        public static string Encrypt(string plain)
+        {
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = getKey();
+                aes.GenerateIV();
+                using (ICryptoTransform encryptor = aes.CreateEncryptor())
+                {
+                    byte[] data = Encoding.UTF8.GetBytes(plain);
+                    return Convert.ToBase64String(aes.IV.Concat(encryptor.TransformFinalBlock(data, 0, data.Length)).ToArray());
+                }
+            }
+        }
 
-		public static string Decrypt(string cipher)
-		{
-			byte[] data = Convert.FromBase64String(cipher);
-			using (Aes aes = Aes.Create())
-			{
-				aes.Key = getKey();
-				aes.IV = data.Take(aes.BlockSize / 8).ToArray();
-				using (ICryptoTransform decryptor = aes.CreateDecryptor())
-				{
-					return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, aes.IV.Length, data.Length - aes.IV.Length));
-				}
-			}
-		}
+        public static string Decrypt(string cipher)
+        {
+            byte[] data = Convert.FromBase64String(cipher);
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = getKey();
+                aes.IV = data.Take(aes.BlockSize / 8).ToArray();
+                using (ICryptoTransform decryptor = aes.CreateDecryptor())
+                {
+                    return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, aes.IV.Length, data.Length - aes.IV.Length));
+                }
+            }
+        }
 
-		public static void ExportKey(string filePath)
-		{
-			File.WriteAllText(filePath, Convert.ToBase64String(getKey()));
-		}
+        public static void ExportKey(string filePath)
+        {
+            File.WriteAllText(filePath, Convert.ToBase64String(getKey()));
+        }
 
-		/// <summary>
-		/// Replaces the key with the one in filePath. Parameters stored under the old key can no
-		/// longer be read.
-		/// </summary>
-		public static void ImportKey(string filePath)
-		{
-			byte[] key;
-			try
-			{
-				key = Convert.FromBase64String(File.ReadAllText(filePath).Trim());
-			}
-			catch (Exception e)
-			{
-				throw new InvalidDataException(string.Format("The key file '{0}' could not be read: {1}", filePath, e.Message), e);
-			}
-			if (key.Length != keySize)
-				throw new InvalidDataException(string.Format("The file '{0}' holds no {1}-byte key.", filePath, keySize));
-			lock (sync)
-			{
-				writeKey(key);
-			}
-		}
+        /// <summary>
+        /// Replaces the key with the one in filePath. Parameters stored under the old key can no
+        /// longer be read.
+        /// </summary>
+        public static void ImportKey(string filePath)
+        {
+            byte[] key;
+            try
+            {
+                key = Convert.FromBase64String(File.ReadAllText(filePath).Trim());
+            }
+            catch (Exception e)
+            {
+                throw new InvalidDataException(string.Format("The key file '{0}' could not be read: {1}", filePath, e.Message), e);
+            }
+            if (key.Length != keySize)
+                throw new InvalidDataException(string.Format("The file '{0}' holds no {1}-byte key.", filePath, keySize));
+            lock (sync)
+            {
+                writeKey(key);
+            }
+        }
 
-		private static byte[] getKey()
-		{
-			lock (sync)
-			{
-				if (File.Exists(keyFilePath))
-					return ProtectedData.Unprotect(File.ReadAllBytes(keyFilePath), null, DataProtectionScope.LocalMachine);
+        private static byte[] getKey()
+        {
+            lock (sync)
+            {
+                if (File.Exists(keyFilePath))
+                    return ProtectedData.Unprotect(File.ReadAllBytes(keyFilePath), null, DataProtectionScope.LocalMachine);
 
-				byte[] key = new byte[keySize];
-				using (RandomNumberGenerator random = RandomNumberGenerator.Create())
-				{
-					random.GetBytes(key);
-				}
-				writeKey(key);
-				return key;
-			}
-		}
+                byte[] key = new byte[keySize];
+                using (RandomNumberGenerator random = RandomNumberGenerator.Create())
+                {
+                    random.GetBytes(key);
+                }
+                writeKey(key);
+                return key;
+            }
+        }
 
-		private static void writeKey(byte[] key)
-		{
-			Directory.CreateDirectory(AppConfig.DataDir);
-			File.WriteAllBytes(keyFilePath, ProtectedData.Protect(key, null, DataProtectionScope.LocalMachine));
-		}
-	}
+        private static void writeKey(byte[] key)
+        {
+            Directory.CreateDirectory(AppConfig.DataDir);
+            File.WriteAllBytes(keyFilePath, ProtectedData.Protect(key, null, DataProtectionScope.LocalMachine));
+        }
+    }
 }
