@@ -26,8 +26,8 @@ namespace RentaZo.CP.Tests
         private readonly List<string> failures = new List<string>();
 
         /// <summary>
-        /// Registers the host as the service, keeps the server's settings file (written with its defaults if
-        /// missing) and puts it back at the end, after stopping the service.
+        /// Registers the host as the service and starts from the server's default settings on other ports; the settings file
+        /// found is put back at the end, after stopping the service.
         /// </summary>
         public class RegisteredHost : IDisposable
         {
@@ -41,16 +41,21 @@ namespace RentaZo.CP.Tests
                 Directory.CreateDirectory(ServicesDir);
                 File.WriteAllLines(Path.Combine(ServicesDir, ServiceName + ".service"), new[] { "Name=" + ServiceName, "PathName=" + hostExe, "StartName=LocalSystem" });
                 Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", ServicesDir);
-                if (!File.Exists(SettingsPath))
-                    new AppConfig().SaveConfig();
-                settings = File.ReadAllBytes(SettingsPath);
+                settings = File.Exists(SettingsPath) ? File.ReadAllBytes(SettingsPath) : null;
+                var config = new AppConfig();
+                config.WsIfConfig_Content.BaseAddress = "http://127.0.0.1:18380/RentaZoCPServices/";
+                config.WsIfConfig_Mgt.BaseAddress = "http://127.0.0.1:18381/RentaZoCPServices/";
+                config.SaveConfig();
             }
 
             public void Dispose()
             {
                 if (ServiceHelper.IsServiceRunning(ServiceName))
                     ServiceHelper.StopService(ServiceName);
-                File.WriteAllBytes(SettingsPath, settings);
+                if (settings != null)
+                    File.WriteAllBytes(SettingsPath, settings);
+                else
+                    File.Delete(SettingsPath);
                 Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", null);
                 Directory.Delete(ServicesDir, true);
             }
@@ -78,7 +83,7 @@ namespace RentaZo.CP.Tests
                 Click(main, "btnStop");
                 Assert.StartsWith("Server: stopped", Find<Label>(main, "lblServer").Text);
                 Assert.Null(Get(health));
-                Assert.Empty(failures);
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
             }
         }
 
@@ -163,7 +168,7 @@ namespace RentaZo.CP.Tests
                     Click(form, "btnSave");
                 });
                 Click(main, "btnConfigure");
-                Assert.Empty(failures);
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
                 Assert.Equal("API key with the same server base address already exists.", messages[2]);
                 Assert.StartsWith("Are you sure you want to delete API key for \"http://tms2.example/\"", messages[3]);
                 Assert.StartsWith("In case the HTTPS protocol is used", messages[4]);
@@ -190,7 +195,7 @@ namespace RentaZo.CP.Tests
                     Click(form, "btnSave");
                 });
                 Click(main, "btnConfigure");
-                Assert.Empty(failures);
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
                 Assert.Contains(mgtAddress, Find<Label>(main, "lblServer").Text);
 
                 Click(main, "btnStart");

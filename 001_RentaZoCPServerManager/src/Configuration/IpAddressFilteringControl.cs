@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 using Bridarix.Utils;
 using Bridarix.Utils.Net;
@@ -119,7 +120,7 @@ namespace RentaZo.CP.ServerManager.Configuration
             if (lbIpAddress.Items.Count == 0)
                 return;
 
-            foreach (int itemIndex in lbIpAddress.SelectedIndices)
+            foreach (int itemIndex in lbIpAddress.SelectedIndices.Cast<int>().ToList())
             {
                 lbIpAddress.Items.RemoveAt(itemIndex);
             }
