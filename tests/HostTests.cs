@@ -37,6 +37,7 @@ namespace RentaZo.CP.Tests
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "HostTests-" + Guid.NewGuid().ToString("N"));
 		public readonly ConnectionParam[] GitParams;
 		private readonly RentaZoCPService service = new RentaZoCPService();
+		private readonly string contentBase = AppConfig.Instance.WsIfConfig_Content.BaseAddress, mgtBase = AppConfig.Instance.WsIfConfig_Mgt.BaseAddress;
 
 		public HostFixture()
 		{
@@ -71,6 +72,9 @@ namespace RentaZo.CP.Tests
 		public void Dispose()
 		{
 			service.StopServer();
+			AppConfig.Instance.WsIfConfig_Content.BaseAddress = contentBase;
+			AppConfig.Instance.WsIfConfig_Mgt.BaseAddress = mgtBase;
+			AppConfig.Instance.SaveConfig();
 			try
 			{
 				Directory.Delete(Root, true);
