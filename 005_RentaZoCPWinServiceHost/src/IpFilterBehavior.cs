@@ -22,7 +22,7 @@ namespace RentaZo.CP.WinServiceHost
 			this.config = config;
 		}
 
-		public static bool IsIncluded(string address, System.Collections.Generic.IEnumerable<string> entries)
+		private static bool isIncluded(string address, System.Collections.Generic.IEnumerable<string> entries)
 		{
 			string[] parts = address.Split('.');
 			return entries.Any(entry =>
@@ -39,7 +39,7 @@ namespace RentaZo.CP.WinServiceHost
 				object property;
 				request.Properties.TryGetValue(RemoteEndpointMessageProperty.Name, out property);
 				string address = (property as RemoteEndpointMessageProperty)?.Address ?? "";
-				if (!IsIncluded(address, config.IpAddressesIncluded))
+				if (!isIncluded(address, config.IpAddressesIncluded))
 					throw new FaultException("Access denied: the caller's address (" + address + ") is not allowed.");
 			}
 			return null;

@@ -6,6 +6,8 @@
  *   FileManagerService  <WsIfConfig_Content.BaseAddress>FileManager
  *   MgtService          <WsIfConfig_Mgt.BaseAddress>
  *   HealthCheckService  <WsIfConfig_Mgt.BaseAddress>_health (JSON, HTTP GET)
+ * The IP filter (IpFilterBehavior) guards the three SOAP services; the health check stays open, as
+ * Mono gives web requests no caller address.
  */
 using System;
 using System.Collections.Generic;
