@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
 using RentaZo.CP.Common.MgtInterface;
@@ -59,7 +60,7 @@ namespace RentaZo.CP.Tests
         {
             using (var form = OpenWizard())
             {
-                Click(form, "radio_Dbcleanup");
+                ClickTile(form, "panel_Dbcleanup");
                 Click(form, "btn_Next");
                 Click(form, "btn_Next");
 
@@ -85,28 +86,37 @@ namespace RentaZo.CP.Tests
             }
             var logRows = CountLogRows();
             SqlCeConnectionPool.Close();
+            var healthy = File.ReadAllBytes(databaseFile);
             DamageOneLogPage();
             var damaged = File.ReadAllBytes(databaseFile);
 
-            using (var form = OpenWizard())
+            try
             {
-                Click(form, "radio_Dbcleanup");
-                Click(form, "btn_Next");
-                Click(form, "btn_Next");
-                Assert.True(Get<Label>(form, "lb_Cleanuperror").Visible);
-                Assert.Contains("The database is damaged.", Get<TextBox>(form, "tx_Cleanupcmd").Text);
-                Assert.Contains("safe mode (all rows are kept or the repair fails) failed", Get<TextBox>(form, "tx_Cleanupcmd").Text);
-                Assert.Equal(damaged, File.ReadAllBytes(databaseFile));
+                using (var form = OpenWizard())
+                {
+                    ClickTile(form, "panel_Dbcleanup");
+                    Click(form, "btn_Next");
+                    Click(form, "btn_Next");
+                    Assert.True(Get<Label>(form, "lb_Cleanuperror").Visible);
+                    Assert.Contains("The database is damaged.", Get<TextBox>(form, "tx_Cleanupcmd").Text);
+                    Assert.Contains("safe mode (all rows are kept or the repair fails) failed", Get<TextBox>(form, "tx_Cleanupcmd").Text);
+                    Assert.Equal(damaged, File.ReadAllBytes(databaseFile));
 
-                Click(form, "btn_Back");
-                Get<CheckBox>(form, "check_Unsafe").Checked = true;
-                Click(form, "btn_Next");
-                Assert.True(Get<Label>(form, "lb_Cleanupsuccess").Visible, Get<TextBox>(form, "tx_Cleanupcmd").Text);
-                Assert.Contains("unsafe mode", Get<TextBox>(form, "tx_Cleanupcmd").Text);
+                    Click(form, "btn_Back");
+                    Get<CheckBox>(form, "check_Unsafe").Checked = true;
+                    Click(form, "btn_Next");
+                    Assert.True(Get<Label>(form, "lb_Cleanupsuccess").Visible, Get<TextBox>(form, "tx_Cleanupcmd").Text);
+                    Assert.Contains("unsafe mode", Get<TextBox>(form, "tx_Cleanupcmd").Text);
+                }
+                Assert.Equal("ok", Query("PRAGMA integrity_check"));
+                Assert.InRange(CountLogRows(), 1, logRows - 1);
+                Assert.Equal("s3cret", DAL.GetConnection(connectionGuid).ConnectionParams[0].Value);
             }
-            Assert.Equal("ok", Query("PRAGMA integrity_check"));
-            Assert.InRange(CountLogRows(), 1, logRows - 1);
-            Assert.Equal("s3cret", DAL.GetConnection(connectionGuid).ConnectionParams[0].Value);
+            finally
+            {
+                SqlCeConnectionPool.Close();
+                File.WriteAllBytes(databaseFile, healthy);
+            }
         }
 
         [Fact]
@@ -119,7 +129,7 @@ namespace RentaZo.CP.Tests
                 File.WriteAllText(databaseFile, new string('x', 4096));
                 using (var form = OpenWizard())
                 {
-                    Click(form, "radio_Dbcleanup");
+                    ClickTile(form, "panel_Dbcleanup");
                     Click(form, "btn_Next");
                     Click(form, "btn_Next");
 
@@ -141,7 +151,7 @@ namespace RentaZo.CP.Tests
             var exported = Path.Combine(tempDir, "exported.key");
             using (var form = OpenWizard())
             {
-                Click(form, "radio_Export");
+                ClickTile(form, "panel_Export");
                 Click(form, "btn_Next");
                 PickFile(form, "btn_BrowseExp", exported);
                 Assert.Equal("Save", Get<Button>(form, "btn_Next").Text);
@@ -164,7 +174,7 @@ namespace RentaZo.CP.Tests
 
             using (var form = OpenWizard())
             {
-                Click(form, "radio_Import");
+                ClickTile(form, "panel_Import");
                 Click(form, "btn_Next");
                 PickFile(form, "btn_BrowseImp", exported);
                 Click(form, "btn_Next");
@@ -181,7 +191,7 @@ namespace RentaZo.CP.Tests
             File.WriteAllText(malformed, "this is no key");
             using (var form = OpenWizard())
             {
-                Click(form, "radio_Import");
+                ClickTile(form, "panel_Import");
                 Click(form, "btn_Next");
                 PickFile(form, "btn_BrowseImp", malformed);
                 Click(form, "btn_Next");
@@ -228,15 +238,18 @@ namespace RentaZo.CP.Tests
 
         private static void Click(Form form, string name)
         {
-            var control = Get<Control>(form, name);
-            if (control is RadioButton radio)
-            {
-                radio.PerformClick();
-            }
-            else
-            {
-                ((Button)control).PerformClick();
-            }
+            Get<Button>(form, name).PerformClick();
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Clicks a task tile beside its radio: Mono's RadioButton checks itself on a click even
+        /// with AutoCheck off, so the form's toggle would uncheck it again.
+        /// </summary>
+        private static void ClickTile(Form form, string panel)
+        {
+            typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(Get<Panel>(form, panel), new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
             Application.DoEvents();
         }
 
