@@ -163,6 +163,25 @@ namespace RentaZo.CP.Tests
         }
 
         [Fact]
+        public void ExportOnAServerWithoutAKey_ShowsTheFailureWithItsReason()
+        {
+            File.Delete(keyFile);
+            var exported = Path.Combine(tempDir, "none.key");
+            using (var form = OpenWizard())
+            {
+                ClickTile(form, "panel_Export");
+                Click(form, "btn_Next");
+                PickFile(form, "btn_BrowseExp", exported);
+                Click(form, "btn_Next");
+
+                Assert.True(Get<Label>(form, "lb_Exporterror").Visible);
+                Assert.Equal("Encryption key export failed. Reason This server has no encryption key yet, as no connection parameters have been saved.", Get<Label>(form, "lb_Exporterror").Text);
+            }
+            Assert.False(File.Exists(exported));
+            Assert.False(File.Exists(keyFile));
+        }
+
+        [Fact]
         public void ImportOfAnExportedKey_OnAServerWithAnotherKey_ReadsTheParametersSavedUnderIt()
         {
             var exported = Path.Combine(tempDir, "old-server.key");

@@ -50,8 +50,13 @@ namespace RentaZo.CP.Server.Security
             }
         }
 
+        /// <summary>
+        /// A server without a key file has saved no parameters yet, so it has no key to export.
+        /// </summary>
         public static void ExportKey(string filePath)
         {
+            if (!File.Exists(keyFilePath))
+                throw new InvalidOperationException("This server has no encryption key yet, as no connection parameters have been saved.");
             File.WriteAllText(filePath, Convert.ToBase64String(getKey()));
         }
 
