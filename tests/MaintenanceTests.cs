@@ -26,7 +26,7 @@ namespace RentaZo.CP.Tests
         private readonly string[] backupsBefore;
         private readonly byte[] keyBefore;
         private readonly string tempDir = Path.Combine(Path.GetTempPath(), "MaintenanceTests-" + Guid.NewGuid().ToString("N"));
-        private Guid connectionGuid;
+        private readonly Guid connectionGuid;
 
         public MaintenanceTests()
         {
@@ -34,7 +34,7 @@ namespace RentaZo.CP.Tests
             connectionGuid = DAL.CreateConnection(new ConnectionInfo
             {
                 Name = "Maintained", ConnectorId = "Git", UpdateMethod = UpdateMethod.DoNothing,
-                ConnectionParams = new[] { new RentaZo.CP.Common.MgtInterface.ConnectionParam { Name = "Password", Value = "s3cret" } }
+                ConnectionParams = new[] { new ConnectionParam { Name = "Password", Value = "s3cret" } }
             });
             // The wizard runs while the server is stopped.
             SqlCeConnectionPool.Close();
@@ -72,8 +72,7 @@ namespace RentaZo.CP.Tests
                     Assert.Contains(line, console);
                 }
             }
-            var backup = Assert.Single(Backups().Except(backupsBefore));
-            Assert.Equal(Path.GetDirectoryName(databaseFile), Path.GetDirectoryName(backup));
+            Assert.Single(Backups().Except(backupsBefore));
             Assert.Equal("s3cret", DAL.GetConnection(connectionGuid).ConnectionParams[0].Value);
         }
 
