@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using LibGit2Sharp;
@@ -13,6 +14,7 @@ using RentaZo.CP.Common.ContentInterface;
 using RentaZo.CP.Common.ContentInterface.Faults;
 using RentaZo.CP.Common.FileManagerInterface;
 using RentaZo.CP.Common.MgtInterface;
+using RentaZo.CP.Connectors.Git;
 using RentaZo.CP.Connectors.Interfaces;
 using RentaZo.CP.Server;
 using RentaZo.CP.Server.Data;
@@ -36,24 +38,16 @@ namespace RentaZo.CP.Tests
 
 		public readonly string Root = Path.Combine(Path.GetTempPath(), "HostTests-" + Guid.NewGuid().ToString("N"));
 		public readonly ConnectionParam[] GitParams;
+		private readonly string remote;
 		private readonly RentaZoCPService service = new RentaZoCPService();
 		private readonly string contentBase = AppConfig.Instance.WsIfConfig_Content.BaseAddress, mgtBase = AppConfig.Instance.WsIfConfig_Mgt.BaseAddress;
 
 		public HostFixture()
 		{
-			string remote = Path.Combine(Root, "remote.git");
+			remote = Path.Combine(Root, "remote.git");
 			LibGit2Sharp.Repository.Init(remote, true);
-			using (var repo = new LibGit2Sharp.Repository(remote))
-			{
-				var tree = new TreeDefinition();
-				foreach (var file in new Dictionary<string, string> { { "docs/a.txt", "alpha" }, { "docs/b.txt", "beta" },
-					{ "filter-configs/plain.mqres", "<RentaZoFilterConfiguration filtername=\"PlainText\" name=\"Default\" />" } })
-					tree.Add(file.Key, repo.ObjectDatabase.CreateBlob(new MemoryStream(Encoding.UTF8.GetBytes(file.Value))), Mode.NonExecutableFile);
-				var signature = new LibGit2Sharp.Signature("developer", "developer@localhost", DateTimeOffset.Now);
-				Commit commit = repo.ObjectDatabase.CreateCommit(signature, signature, "content", repo.ObjectDatabase.CreateTree(tree), new Commit[0], false);
-				repo.Refs.Add("refs/heads/master", commit.Id, true);
-				repo.Refs.UpdateTarget("HEAD", "refs/heads/master");
-			}
+			CommitToRemote(new Dictionary<string, string> { { "docs/a.txt", "alpha" }, { "docs/b.txt", "beta" },
+				{ "filter-configs/plain.mqres", "<RentaZoFilterConfiguration filtername=\"PlainText\" name=\"Default\" />" } });
 			GitParams = new[]
 			{
 				new ConnectionParam { Name = "RepositoryUrl", Value = new Uri(remote).AbsoluteUri },
@@ -81,6 +75,22 @@ namespace RentaZo.CP.Tests
 			}
 			catch (IOException)
 			{
+			}
+		}
+
+		/// <summary>Commits files on master of the bare remote, as another user's push would.</summary>
+		public void CommitToRemote(Dictionary<string, string> files)
+		{
+			using (var repo = new LibGit2Sharp.Repository(remote))
+			{
+				Commit tip = repo.Branches["master"]?.Tip;
+				var tree = tip == null ? new TreeDefinition() : TreeDefinition.From(tip.Tree);
+				foreach (var file in files)
+					tree.Add(file.Key, repo.ObjectDatabase.CreateBlob(new MemoryStream(Encoding.UTF8.GetBytes(file.Value))), Mode.NonExecutableFile);
+				var signature = new LibGit2Sharp.Signature("developer", "developer@localhost", DateTimeOffset.Now);
+				Commit commit = repo.ObjectDatabase.CreateCommit(signature, signature, "content", repo.ObjectDatabase.CreateTree(tree), tip == null ? new Commit[0] : new[] { tip }, false);
+				repo.Refs.Add("refs/heads/master", commit.Id, true);
+				repo.Refs.UpdateTarget("HEAD", "refs/heads/master");
 			}
 		}
 
@@ -255,20 +265,32 @@ namespace RentaZo.CP.Tests
 		[Fact]
 		public void PushNoticeReachesTheCallbackAndATrueAnswerDisconnects()
 		{
-			Guid connection = host.Mgt.CreateConnection(host.NewConnection(UpdateMethod.Push));
-			Guid removed = Guid.NewGuid(), kept = Guid.NewGuid();
-			DAL.CreateProject(connection, removed, "removed project", HostFixture.CallbackBase);
-			DAL.CreateProject(connection, kept, "kept project", HostFixture.CallbackBase);
-
-			using (var callback = new CallbackService(removed))
+			TimeSpan pollInterval = GitConnector.PollInterval;
+			GitConnector.PollInterval = TimeSpan.FromSeconds(1);
+			try
 			{
-				ContentManager.SignalContentChangedForRentaZo(connection);
+				Guid connection = host.Mgt.CreateConnection(host.NewConnection(UpdateMethod.Push));
+				Guid removed = Guid.NewGuid(), kept = Guid.NewGuid();
+				DAL.CreateProject(connection, removed, "removed project", HostFixture.CallbackBase);
+				DAL.CreateProject(connection, kept, "kept project", HostFixture.CallbackBase);
 
-				Assert.Equal(new[] { removed, kept }.OrderBy(g => g), callback.Calls.Where(c => c.Item1 == connection).Select(c => c.Item2).OrderBy(g => g));
+				using (var callback = new CallbackService(removed))
+				{
+					// The connector's poll sees the new commit; the server batches the notice for 10 to 30 seconds.
+					host.CommitToRemote(new Dictionary<string, string> { { "docs/c.txt", "gamma" } });
+					for (int i = 0; i < 60 && DAL.GetProjectStatus(removed) != DAL.ProjectState.Disconnected; i++)
+						Thread.Sleep(1000);
+
+					Assert.Equal(new[] { removed, kept }.OrderBy(g => g), callback.Calls.Where(c => c.Item1 == connection).Select(c => c.Item2).OrderBy(g => g));
+				}
+				Assert.Equal(DAL.ProjectState.Disconnected, DAL.GetProjectStatus(removed));
+				Assert.Equal(DAL.ProjectState.Connected, DAL.GetProjectStatus(kept));
+				host.Mgt.DeleteConnection(connection);
 			}
-			Assert.Equal(DAL.ProjectState.Disconnected, DAL.GetProjectStatus(removed));
-			Assert.Equal(DAL.ProjectState.Connected, DAL.GetProjectStatus(kept));
-			host.Mgt.DeleteConnection(connection);
+			finally
+			{
+				GitConnector.PollInterval = pollInterval;
+			}
 		}
 
 		[Fact]
