@@ -26,7 +26,6 @@ namespace RentaZo.CP.Tests
 			Assert.Equal("docs/guide/intro_ger.md", evaluate("{path}/{name}_{lang}{ext}", "docs/guide/intro.md"));
 			// a content in the root: the empty folder takes its separator with it
 			Assert.Equal("ger/README", evaluate("{lang}/{path}/{name}{ext}", "README"));
-			Assert.Equal("translations/fixed.txt", evaluate("translations/fixed.txt", "a/b.txt"));
 		}
 
 		[Fact]

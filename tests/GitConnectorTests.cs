@@ -125,6 +125,7 @@ namespace RentaZo.CP.Tests
         [Fact]
         public void NewRemoteCommitOfIncludedFileReachesContentChanged()
         {
+            TimeSpan pollInterval = GitConnector.PollInterval;
             GitConnector.PollInterval = TimeSpan.FromMilliseconds(200);
             Guid connectionGuid = Guid.NewGuid();
             connector.SubscribeConnection(connectionGuid, filter, connectionParams);
@@ -141,6 +142,7 @@ namespace RentaZo.CP.Tests
             finally
             {
                 connector.UnsubscribeConnection(connectionGuid);
+                GitConnector.PollInterval = pollInterval;
             }
         }
 

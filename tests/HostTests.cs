@@ -185,12 +185,12 @@ namespace RentaZo.CP.Tests
 			Assert.Equal(HostFixture.MgtBase, old.BaseAddress);
 			try
 			{
-				mgt.SetWsIfConfig(new WsIfConfigInfo { BaseAddress = old.BaseAddress, IpFilteringEnabled = false, IpAddresses = new[] { "192.168.7.*" } });
+				mgt.SetWsIfConfig(new WsIfConfigInfo { BaseAddress = old.BaseAddress, IpFilteringEnabled = false, IpAddresses = new[] { "127.0.7.*" } });
 
-				Assert.Equal(new[] { "192.168.7.*" }, mgt.GetWsIfConfig().IpAddresses);
+				Assert.Equal(new[] { "127.0.7.*" }, mgt.GetWsIfConfig().IpAddresses);
 				var xml = new XmlDocument();
 				xml.Load(Path.Combine(AppConfig.DataDir, "MemoQCPServerConfig.xml"));
-				Assert.Equal("192.168.7.*", xml.SelectSingleNode("/AppConfig/WsIfConfig_Mgt/IpFilterConfig/IpAddressesIncluded/string").InnerText);
+				Assert.Equal("127.0.7.*", xml.SelectSingleNode("/AppConfig/WsIfConfig_Mgt/IpFilterConfig/IpAddressesIncluded/string").InnerText);
 			}
 			finally
 			{
@@ -418,7 +418,7 @@ namespace RentaZo.CP.Tests
 			List<string> included = filter.IpAddressesIncluded;
 			try
 			{
-				filter.IpAddressesIncluded = new List<string> { "10.*.*.*", "127.0.0.2" };
+				filter.IpAddressesIncluded = new List<string> { "127.9.*.*", "127.0.0.2" };
 				filter.IpFilteringEnabled = true;
 				var fault = Assert.ThrowsAny<FaultException>(() => host.Content.GetApiVersion());
 				Assert.Contains("Access denied", fault.Message);

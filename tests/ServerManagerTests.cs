@@ -128,9 +128,9 @@ namespace RentaZo.CP.Tests
                     AddIp(filter, "127", "0", "0", "1");
                     AddIp(filter, "127", "0", "0", "1");
                     AddIp(filter, "300", "0", "0", "1");
-                    AddIp(filter, "10", "0", "*", "*");
+                    AddIp(filter, "127", "9", "*", "*");
                     var list = Find<ListBox>(filter, "lbIpAddress");
-                    list.SelectedItem = "10.0.*.*";
+                    list.SelectedItem = "127.9.*.*";
                     Click(filter, "btnRemove");
                     Assert.Equal(new[] { "This IP address is already in the list.", "Invalid IP address format." }, messages);
 

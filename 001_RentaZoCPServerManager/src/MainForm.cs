@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Management;
 using System.Windows.Forms;
 using RentaZo.CP.ServerManager.Configuration;
 using RentaZo.CP.ServerManager.Maintenance;
@@ -109,7 +108,8 @@ namespace RentaZo.CP.ServerManager
 
 					if (ServiceHelper.OSSupportsNetshUralc)
 					{
-						var account = GetServiceAccount(server.ServiceName);
+						var account = new InstanceProperties(null, true, server.BinaryDir, server.AppDataDir, null, server.Version, server.ServiceName,
+							server.ServiceRunning, null, null, null, null, null, null, null).GetServiceUserName();
 						var thumbprint = form.UseHttps ? form.CertificateThumbprint : null;
 						InstallHelper.NetshRemoveUrlacl(server.ContentServiceAddress, UrlEnding(server.ContentServiceAddress));
 						InstallHelper.NetshRemoveUrlacl(server.ManagementServiceAddress, UrlEnding(server.ManagementServiceAddress));
@@ -152,19 +152,6 @@ namespace RentaZo.CP.ServerManager
 		private static string UrlEnding(string address)
 		{
 			return Uri.TryCreate(address, UriKind.Absolute, out var uri) ? uri.AbsolutePath.TrimStart('/') : string.Empty;
-		}
-
-		private static string GetServiceAccount(string serviceName)
-		{
-			var query = new SelectQuery(string.Format("select name, startname from Win32_Service where name = '{0}'", serviceName));
-			using (var searcher = new ManagementObjectSearcher(query))
-			{
-				foreach (ManagementBaseObject service in searcher.Get())
-				{
-					return ServiceHelper.CanonicalizeUserName((string)service["startname"]);
-				}
-			}
-			return string.Empty;
 		}
 	}
 }

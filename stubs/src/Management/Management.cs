@@ -6,7 +6,7 @@
  * StartName (the account); ProcessId and ProcessStartTime are added while the service runs. The
  * folder is named by the environment variable SERVICE_MANAGER_DIR, by default
  * <CommonApplicationData>/service-manager (under Mono /usr/share/service-manager).
- * Started/State come from the recorded process being alive; the WMI methods StartService and
+ * Started comes from the recorded process being alive; the WMI methods StartService and
  * StopService run the exe under Mono in the background (output to "<service name>.log" in the
  * folder) and end that process.
  */
@@ -112,8 +112,6 @@ namespace System.Management
 			this.items = items;
 		}
 
-		public int Count => items.Count;
-
 		public IEnumerator<ManagementObject> GetEnumerator() => items.GetEnumerator();
 
 		IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
@@ -192,8 +190,6 @@ namespace System.Management
 					service.Properties["PathName"] = entry["PathName"];
 					service.Properties["StartName"] = entry.TryGetValue("StartName", out var account) ? account : "LocalSystem";
 					service.Properties["Started"] = started;
-					service.Properties["State"] = started ? "Running" : "Stopped";
-					service.Properties["ProcessId"] = started ? uint.Parse(entry["ProcessId"]) : 0u;
 					result.Add(service);
 				}
 			}

@@ -54,13 +54,12 @@ namespace System.Data.SqlServerCe
 		}
 
 		/// <summary>
-		/// Writes a new database from the schema and the readable rows of this one, to the data
-		/// source of connectionString, or over this database when it is null.
+		/// Writes a new database from the schema and the readable rows of this one, then puts it in
+		/// this one's place. Like SQL CE's in-place repair, connectionString is null.
 		/// </summary>
 		public void Repair(string connectionString, RepairOption options)
 		{
-			var targetPath = connectionString == null ? databaseFilePath : SqlCeConnection.GetDataSource(connectionString);
-			var newPath = targetPath + ".repair";
+			var newPath = databaseFilePath + ".repair";
 			File.Delete(newPath);
 			try
 			{
@@ -82,29 +81,19 @@ namespace System.Data.SqlServerCe
 
 					using (var transaction = target.BeginTransaction())
 					{
-						// Tables come first and get their rows before indexes, views and triggers
-						// are made. sqlite_sequence is made by SQLite itself with the first
-						// AUTOINCREMENT table, so only its rows are copied, last, over the ones the copy left.
+						// Tables come first and get their rows before indexes, views and triggers are made.
 						foreach (var o in objects)
 						{
-							if (o.Key != "sqlite_sequence")
-							{
-								Execute(target, o.Value);
-							}
-							if (o.Key != null && o.Key != "sqlite_sequence")
+							Execute(target, o.Value);
+							if (o.Key != null)
 							{
 								CopyRows(source, target, o.Key, options);
 							}
 						}
-						if (objects.Exists(o => o.Key == "sqlite_sequence"))
-						{
-							Execute(target, "DELETE FROM sqlite_sequence");
-							CopyRows(source, target, "sqlite_sequence", options);
-						}
 						transaction.Commit();
 					}
 				}
-				File.Copy(newPath, targetPath, true);
+				File.Copy(newPath, databaseFilePath, true);
 			}
 			finally
 			{
@@ -113,7 +102,7 @@ namespace System.Data.SqlServerCe
 		}
 
 		/// <summary>
-		/// Compacts this database in place when connectionString is null, else into its data source.
+		/// Compacts this database in place; like SQL CE's in-place compaction, connectionString is null.
 		/// </summary>
 		public void Compact(string connectionString)
 		{
@@ -121,11 +110,6 @@ namespace System.Data.SqlServerCe
 			using (var command = connection.CreateCommand())
 			{
 				command.CommandText = "VACUUM";
-				if (connectionString != null)
-				{
-					command.CommandText = "VACUUM INTO @path";
-					command.Parameters.AddWithValue("@path", SqlCeConnection.GetDataSource(connectionString));
-				}
 				command.ExecuteNonQuery();
 			}
 		}
