@@ -77,7 +77,7 @@ namespace RentaZo.CP.Tests
         }
 
         [Fact]
-        public void CleanupOfADamagedLog_FailsInSafeModeAndDropsTheUnreadablePageInUnsafeMode()
+        public void CleanupOfALogWithADamagedFirstPage_FailsInSafeModeAndKeepsTheOtherPagesInUnsafeMode()
         {
             for (int i = 0; i < 100; i++)
             {
@@ -86,7 +86,7 @@ namespace RentaZo.CP.Tests
             var logRows = CountLogRows();
             SqlCeConnectionPool.Close();
             var healthy = File.ReadAllBytes(databaseFile);
-            DamageOneLogPage();
+            var damagedRows = DamageFirstLogPage();
             var damaged = File.ReadAllBytes(databaseFile);
 
             try
@@ -108,7 +108,7 @@ namespace RentaZo.CP.Tests
                     Assert.Contains("unsafe mode", Get<TextBox>(form, "tx_Cleanupcmd").Text);
                 }
                 Assert.Equal("ok", Query("PRAGMA integrity_check"));
-                Assert.InRange(CountLogRows(), 1, logRows - 1);
+                Assert.Equal(logRows - damagedRows, CountLogRows());
                 Assert.Equal("s3cret", DAL.GetConnection(connectionGuid).ConnectionParams[0].Value);
             }
             finally
@@ -311,17 +311,20 @@ namespace RentaZo.CP.Tests
         }
 
         /// <summary>
-        /// Overwrites a leaf page of the Log table in the middle of it, as a disk error would.
+        /// Overwrites the first leaf page of the Log table (its lowest rowids), as a disk error
+        /// would, and gives the number of rows it held.
         /// </summary>
-        private static void DamageOneLogPage()
+        private static long DamageFirstLogPage()
         {
             var pageSize = (long)Query("PRAGMA page_size");
-            var page = (long)Query("SELECT pageno FROM dbstat WHERE name = 'Log' AND pagetype = 'leaf' ORDER BY pageno LIMIT 1 OFFSET 3");
+            var page = (long)Query("SELECT pageno FROM dbstat WHERE name = 'Log' AND pagetype = 'leaf' ORDER BY path LIMIT 1");
+            var rows = (long)Query("SELECT ncell FROM dbstat WHERE pageno = " + page);
             using (var file = new FileStream(databaseFile, FileMode.Open, FileAccess.Write))
             {
                 file.Position = (page - 1) * pageSize;
                 file.Write(Enumerable.Repeat((byte)0xFF, (int)pageSize).ToArray(), 0, (int)pageSize);
             }
+            return rows;
         }
     }
 }

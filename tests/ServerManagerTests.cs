@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using RentaZo.CP.Common.ContentInterface;
 using RentaZo.CP.ServerManager;
 using RentaZo.CP.ServerManager.Configuration;
 using RentaZo.CP.Server;
@@ -137,7 +141,7 @@ namespace RentaZo.CP.Tests
                     // Management API key, generated.
                     Select(form, "tpManagementService");
                     Find<CheckBox>(form, "chkApiKeyEnabled").Checked = true;
-                    Click(form, "btnGenerate");
+                    ClickWhereShown(form, "btnGenerate");
                     apiKey = Find<TextBox>(form, "txtApiKey").Text;
 
                     // Callback API keys: add two, duplicate address refused, edit one, remove the other.
@@ -179,7 +183,7 @@ namespace RentaZo.CP.Tests
                 Assert.Equal(thumbprint, saved.Root.Element("CertificateThumbprint").Value);
                 Assert.DoesNotContain(apiKey, saved.ToString());
 
-                // The next Configure shows what was saved; back to HTTP for the server to start.
+                // The next Configure shows what was saved, and the server serves it over HTTPS.
                 When<ConfigureAddressesForm>(form =>
                 {
                     Assert.Equal(contentAddress, form.ContentServiceAddress);
@@ -191,17 +195,44 @@ namespace RentaZo.CP.Tests
                     Assert.True(form.ManagementApiKeyConfig.ApiKeyEnabled);
                     Assert.Equal(apiKey, form.ManagementApiKeyConfig.ApiKeys.Single());
                     Assert.Equal(new Dictionary<string, string> { { "http://tms1.example/", "key1b" } }, form.CallbackApiKeys);
-                    form.UseHttps = false;
                     Click(form, "btnSave");
                 });
                 Click(main, "btnConfigure");
                 Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures));
                 Assert.Contains(mgtAddress, Find<Label>(main, "lblServer").Text);
 
-                Click(main, "btnStart");
-                Assert.Contains("ThreadCount", WaitForAnswer(mgtAddress + "_health"));
-                Click(main, "btnStop");
+                var certificates = InstallCertificate(18280).Concat(InstallCertificate(18281)).ToList();
+                ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+                try
+                {
+                    Click(main, "btnStart");
+                    Assert.Contains("ThreadCount", WaitForAnswer(mgtAddress.Replace("http:", "https:") + "_health"));
+                    var content = new ChannelFactory<IContentService>(new BasicHttpBinding(BasicHttpSecurityMode.Transport),
+                        contentAddress.Replace("http:", "https:")).CreateChannel();
+                    Assert.Equal("1.0.0", content.GetApiVersion());
+                    Click(main, "btnStop");
+                }
+                finally
+                {
+                    ServicePointManager.ServerCertificateValidationCallback = null;
+                    certificates.ForEach(File.Delete);
+                }
             }
+        }
+
+        /// <summary>
+        /// A self-signed certificate for an HTTPS port where Mono's HttpListener looks for it (as httpcfg -add puts
+        /// it); gives the files made, none where the port has one already.
+        /// </summary>
+        private static string[] InstallCertificate(int port)
+        {
+            var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
+            var files = new[] { ".pvk", ".cer" }.Select(ext => Path.Combine(dir, port + ext)).ToArray();
+            if (File.Exists(files[1]))
+                return new string[0];
+            Directory.CreateDirectory(dir);
+            Process.Start(new ProcessStartInfo("makecert", $"-r -n CN=127.0.0.1 -sv \"{files[0]}\" \"{files[1]}\"") { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+            return files;
         }
 
         private readonly List<System.Windows.Forms.Timer> timers = new List<System.Windows.Forms.Timer>();
@@ -305,6 +336,20 @@ namespace RentaZo.CP.Tests
         private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
         private static void Click(Control parent, string name) => Find<Button>(parent, name).PerformClick();
+
+        /// <summary>
+        /// Clicks a button where a user sees it: the control shown at its centre, looked up from the form down, must be the button.
+        /// </summary>
+        private static void ClickWhereShown(Form form, string name)
+        {
+            var button = Find<Button>(form, name);
+            Point screen = button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
+            Control shown = form;
+            for (Control child; (child = shown.GetChildAtPoint(shown.PointToClient(screen), GetChildAtPointSkip.Invisible)) != null; )
+                shown = child;
+            Assert.Same(button, shown);
+            button.PerformClick();
+        }
 
         private static void Select(Form form, string tabPage) => Find<TabControl>(form, "tabControl1").SelectedTab = Find<TabPage>(form, tabPage);
 

@@ -109,7 +109,7 @@ namespace RentaZo.CP.ServerManager
 					if (ServiceHelper.OSSupportsNetshUralc)
 					{
 						var account = new InstanceProperties(null, true, server.BinaryDir, server.AppDataDir, null, server.Version, server.ServiceName,
-							server.ServiceRunning, null, null, null, null, null, null, null).GetServiceUserName();
+							server.ServiceRunning, null, null, null, string.Empty, null, null, null).GetServiceUserName();
 						var thumbprint = form.UseHttps ? form.CertificateThumbprint : null;
 						InstallHelper.NetshRemoveUrlacl(server.ContentServiceAddress, UrlEnding(server.ContentServiceAddress));
 						InstallHelper.NetshRemoveUrlacl(server.ManagementServiceAddress, UrlEnding(server.ManagementServiceAddress));

@@ -6,6 +6,7 @@
  *   FileManagerService  <WsIfConfig_Content.BaseAddress>FileManager
  *   MgtService          <WsIfConfig_Mgt.BaseAddress>
  *   HealthCheckService  <WsIfConfig_Mgt.BaseAddress>_health (JSON, HTTP GET)
+ * With UseHttps set, each is served on the https form of its address, with transport security.
  * The IP filter (IpFilterBehavior) guards the three SOAP services; the health check stays open, as
  * Mono gives web requests no caller address.
  */
@@ -57,17 +58,16 @@ namespace RentaZo.CP.WinServiceHost
 			ConnectorManager.Instance.ToString();
 			ContentManager.SubscribePushConnections();
 
-			string contentBase = withSlash(config.WsIfConfig_Content.BaseAddress);
-			string mgtBase = withSlash(config.WsIfConfig_Mgt.BaseAddress);
+			string contentBase = withSlash(withScheme(config.WsIfConfig_Content.BaseAddress, config.UseHttps));
+			string mgtBase = withSlash(withScheme(config.WsIfConfig_Mgt.BaseAddress, config.UseHttps));
 			open(new ServiceHost(typeof(ContentService), new Uri(contentBase)), typeof(IContentService), soapBinding(contentBase), config.WsIfConfig_Content);
 			open(new ServiceHost(typeof(FileManagerService), new Uri(contentBase + FileManagerRelativeAddress)), typeof(IFileManagerService), soapBinding(contentBase), config.WsIfConfig_Content);
 			open(new ServiceHost(typeof(MgtService), new Uri(mgtBase)), typeof(IMgtService), soapBinding(mgtBase), config.WsIfConfig_Mgt);
 
 			// The health check answers at <mgt base>_health (its UriTemplate) while MgtService holds the base itself.
 			var health = new WebServiceHost(typeof(HealthCheckService), new Uri(mgtBase));
-			var binding = new WebHttpBinding();
-			if (isHttps(mgtBase))
-				binding.Security.Mode = WebHttpSecurityMode.Transport;
+			// Mono's WebHttpBinding picks its transport in the constructor, so the mode is given there.
+			var binding = new WebHttpBinding(isHttps(mgtBase) ? WebHttpSecurityMode.Transport : WebHttpSecurityMode.None);
 			health.AddServiceEndpoint(typeof(IHealthCheckService), binding, "").ListenUri = new Uri(mgtBase + "_health");
 			health.Open();
 			hosts.Add(health);
@@ -116,6 +116,15 @@ namespace RentaZo.CP.WinServiceHost
 		private static bool isHttps(string address)
 		{
 			return new Uri(address).Scheme == Uri.UriSchemeHttps;
+		}
+
+		/// <summary>
+		/// With UseHttps the services are served on the https form of their addresses (same host, port
+		/// and path), with the certificate bound to the port: on Windows the manager's netsh sslcert.
+		/// </summary>
+		private static string withScheme(string address, bool useHttps)
+		{
+			return useHttps ? new UriBuilder(address) { Scheme = Uri.UriSchemeHttps }.Uri.AbsoluteUri : address;
 		}
 
 		private static string withSlash(string address)

@@ -18,13 +18,13 @@ namespace RentaZo.CP.ServerManager.Configuration
 
         public ApiKeyGenerationControl()
         {
+            Size = new Size(525, 51);
             chkApiKeyEnabled = new CheckBox { Name = "chkApiKeyEnabled", Text = "Require API key", Location = new Point(0, 0), AutoSize = true };
             txtApiKey = new TextBox { Name = "txtApiKey", Location = new Point(0, 25), Size = new Size(430, 20), ReadOnly = true, Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right };
             btnGenerate = new Button { Name = "btnGenerate", Text = "Generate", Location = new Point(440, 23), Size = new Size(80, 23), Anchor = AnchorStyles.Top | AnchorStyles.Right };
             chkApiKeyEnabled.CheckedChanged += (s, e) => UpdateUi();
             btnGenerate.Click += BtnGenerate_Click;
             Controls.AddRange(new Control[] { chkApiKeyEnabled, txtApiKey, btnGenerate });
-            Size = new Size(525, 51);
             UpdateUi();
         }
 

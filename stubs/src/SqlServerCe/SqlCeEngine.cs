@@ -190,7 +190,7 @@ namespace System.Data.SqlServerCe
 			long failing = from, step = 1, readable;
 			while (true)
 			{
-				readable = long.MaxValue - failing < step ? long.MaxValue : failing + step;
+				readable = failing > long.MaxValue - step ? long.MaxValue : failing + step;
 				if (CanRead(source, table, readable))
 				{
 					break;
