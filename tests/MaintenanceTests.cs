@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
 using RentaZo.CP.Common.MgtInterface;
 using RentaZo.CP.KeyMigrationTool.Lib;
+using RentaZo.CP.LogDatabaseCleanup.Lib;
 using RentaZo.CP.Server;
 using RentaZo.CP.Server.Data;
 using RentaZo.CP.Server.Security;
@@ -60,10 +61,22 @@ namespace RentaZo.CP.Tests
         {
             using (var form = OpenWizard())
             {
+                // Back, clicked while the repair's first message is shown, must not move the wizard.
+                var tool = (DatabaseMaintainanceTool)typeof(MaintenanceForm).GetField("databaseMaintainanceTool", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                bool backClicked = false;
+                tool.NewMessage += (sender, e) =>
+                {
+                    if (!backClicked)
+                    {
+                        backClicked = true;
+                        Click(form, "btn_Back");
+                    }
+                };
                 ClickTile(form, "panel_Dbcleanup");
                 Click(form, "btn_Next");
                 Click(form, "btn_Next");
 
+                Assert.True(backClicked);
                 var console = Get<TextBox>(form, "tx_Cleanupcmd").Text;
                 Assert.True(Get<Label>(form, "lb_Cleanupsuccess").Visible, console);
                 Assert.False(Get<Label>(form, "lb_Cleanuperror").Visible);

@@ -48,7 +48,7 @@ namespace RentaZo.CP.ServerManager
 
         public static void InstallService(string serviceExe, string exeInstallParams)
         {
-            Process proc = Process.Start(new ProcessStartInfo(serviceExe, exeInstallParams)
+            using Process proc = Process.Start(new ProcessStartInfo(serviceExe, exeInstallParams)
             {
                 UseShellExecute = false,
                 WorkingDirectory = Path.GetDirectoryName(serviceExe)
@@ -65,7 +65,7 @@ namespace RentaZo.CP.ServerManager
 
         public static void InstallServiceUsingSc(string serviceExe, string serviceName)
         {
-            Process proc = Process.Start(new ProcessStartInfo("sc", "create \"" + StripQuotes(serviceName) + "\" binPath=\"" + StripQuotes(serviceExe) + "\"")
+            using Process proc = Process.Start(new ProcessStartInfo("sc", "create \"" + StripQuotes(serviceName) + "\" binPath=\"" + StripQuotes(serviceExe) + "\"")
             {
                 UseShellExecute = false,
                 WorkingDirectory = Path.GetDirectoryName(serviceExe)
@@ -88,7 +88,7 @@ namespace RentaZo.CP.ServerManager
             }
             if (File.Exists(serviceExe))
             {
-                Process proc = Process.Start(new ProcessStartInfo(serviceExe, exeUninstallParams)
+                using Process proc = Process.Start(new ProcessStartInfo(serviceExe, exeUninstallParams)
                 {
                     UseShellExecute = false,
                     WorkingDirectory = Path.GetDirectoryName(serviceExe)
@@ -100,7 +100,7 @@ namespace RentaZo.CP.ServerManager
                         throw new ApplicationException("Service uninstall timeout.");
                     }
                 }
-                if (proc.ExitCode != 0)
+                else if (proc.ExitCode != 0)
                 {
                     if (throwOnError)
                     {
@@ -117,7 +117,7 @@ namespace RentaZo.CP.ServerManager
                 return;
             }
 
-            Process proc = Process.Start(new ProcessStartInfo("sc", $"delete \"{StripQuotes(serviceName)}\"") { UseShellExecute = false });
+            using Process proc = Process.Start(new ProcessStartInfo("sc", $"delete \"{StripQuotes(serviceName)}\"") { UseShellExecute = false });
             if (!proc.WaitForExit(60000))
             {
                 if (throwOnError)
@@ -125,7 +125,7 @@ namespace RentaZo.CP.ServerManager
                     throw new ApplicationException("Service uninstall timeout.");
                 }
             }
-            if (proc.ExitCode != 0)
+            else if (proc.ExitCode != 0)
             {
                 if (throwOnError)
                 {
@@ -155,7 +155,7 @@ namespace RentaZo.CP.ServerManager
 
         private static void DeleteNamespaceReservation(string address)
         {
-            Process proc = Process.Start(new ProcessStartInfo("netsh.exe", address)
+            using Process proc = Process.Start(new ProcessStartInfo("netsh.exe", address)
             {
                 UseShellExecute = false,
                 WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System),
@@ -235,7 +235,7 @@ namespace RentaZo.CP.ServerManager
             string address = $"{protocol}+:{port}/{urlEnding}";
 
             string args = $"http add urlacl url={address} user=\"{StripQuotes(serviceAccountUsername)}\"";
-            Process proc = Process.Start(new ProcessStartInfo("netsh.exe", args)
+            using Process proc = Process.Start(new ProcessStartInfo("netsh.exe", args)
             {
                 UseShellExecute = false,
                 WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System),
@@ -250,14 +250,14 @@ namespace RentaZo.CP.ServerManager
             if (!string.IsNullOrEmpty(sslCertificateThumbprint))
             {
                 args = $"http add sslcert ipport=0.0.0.0:{port} certhash={StripQuotes(sslCertificateThumbprint)} appid={{{WebServiceHttpsUrlAclAppId}}}";
-                proc = Process.Start(new ProcessStartInfo("netsh.exe", args)
+                using Process sslCertProc = Process.Start(new ProcessStartInfo("netsh.exe", args)
                 {
                     UseShellExecute = false,
                     WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System),
                     CreateNoWindow = true
                 });
-                proc.WaitForExit();
-                if (proc.ExitCode != 0)
+                sslCertProc.WaitForExit();
+                if (sslCertProc.ExitCode != 0)
                 {
                     return false;
                 }
@@ -289,6 +289,11 @@ namespace RentaZo.CP.ServerManager
             {
                 sqlServerPort = int.Parse(sqlServerHostName.Substring(sqlServerHostName.LastIndexOf(",") + 1));
                 sqlServerHostName = sqlServerHostName.Substring(0, proc.DataSource.LastIndexOf(","));
+            }
+            else if (sqlInstanceName != null && sqlInstanceName.Contains(","))
+            {
+                sqlServerPort = int.Parse(sqlInstanceName.Substring(sqlInstanceName.LastIndexOf(",") + 1));
+                sqlInstanceName = sqlInstanceName.Substring(0, sqlInstanceName.LastIndexOf(","));
             }
         }
 

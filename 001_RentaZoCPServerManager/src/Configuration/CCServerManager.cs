@@ -16,8 +16,9 @@ namespace RentaZo.CP.ServerManager.Configuration
 		{
 			CCServerProperties managementServiceProperties = null;
 
-			var managementClass = new ManagementClass("Win32_Service");
-			foreach (var managementObject in managementClass.GetInstances())
+			using var managementClass = new ManagementClass("Win32_Service");
+			using var instances = managementClass.GetInstances();
+			foreach (var managementObject in instances)
 			{
 				var serviceName = managementObject.GetPropertyValue("Name").ToString();
 				if (serviceName.Equals("rentaZo content connector service", StringComparison.InvariantCultureIgnoreCase))
@@ -113,7 +114,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 				if (addressesIncludedElement != null)
 				{
 					addressesForContentService =
-						(from d in contentEndpointConfig.Descendants("string")
+						(from d in addressesIncludedElement.Descendants("string")
 						 select d.Value).ToList();
 				}
 
@@ -134,7 +135,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 				if (addressesIncludedElement != null)
 				{
 					addressesForManagementService =
-						(from d in mgmtEndpointConfig.Descendants("string")
+						(from d in addressesIncludedElement.Descendants("string")
 						 select d.Value).ToList();
 				}
 

@@ -33,7 +33,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 
 			if (certificatesWithPrivateKey)
 			{
-				var certPasswordForm = new CertificatePasswordForm(path);
+				using var certPasswordForm = new CertificatePasswordForm(path);
 
 				if(certPasswordForm.ShowDialog() == DialogResult.OK)
 				{

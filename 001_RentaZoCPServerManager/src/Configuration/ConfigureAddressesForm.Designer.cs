@@ -348,6 +348,7 @@ namespace RentaZo.CP.ServerManager.Configuration
             this.apikeyListview.TabIndex = 4;
             this.apikeyListview.UseCompatibleStateImageBehavior = false;
             this.apikeyListview.View = System.Windows.Forms.View.Details;
+            this.apikeyListview.SelectedIndexChanged += new System.EventHandler(this.LstCallbackAddresses_SelectedIndexChanged);
             // 
             // columnHeaderAddress
             // 

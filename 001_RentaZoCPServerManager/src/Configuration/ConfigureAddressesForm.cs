@@ -298,6 +298,12 @@ namespace RentaZo.CP.ServerManager.Configuration
         /// </summary>
         private void UpdateApiKeyOnUi()
         {
+            // A selection change fires once with nothing selected while the old row is cleared.
+            if (apikeyListview.SelectedItems.Count < 1)
+            {
+                return;
+            }
+
             ListViewItem item = apikeyListview.SelectedItems[0];
             string address = item.SubItems[0].Text;
             string apiKey;

@@ -326,10 +326,12 @@ namespace RentaZo.CP.ServerManager.Maintenance
 				tx_Cleanupcmd.Top = icon_Cleanupinfo.Top;
 				tx_Cleanupcmd.Left = icon_Cleanupinfo.Left;
 				// The console box takes the info icon's place and is eight icon heights tall, 120
-				// pixels for a 15-pixel icon. Next stays off until the repair returns.
+				// pixels for a 15-pixel icon. Next and Back stay off until the repair returns, as
+				// its messages let clicks through.
 				tx_Cleanupcmd.Height = 8 * this.icon_Cleanupinfo.Height;
 				tx_Cleanupcmd.Width = lb_Cleanupwarning.Width;
 				btn_Next.Enabled = false;
+				btn_Back.Enabled = false;
 				StartCleanupScript(check_Unsafe.Checked);
 			}
 
@@ -373,9 +375,9 @@ namespace RentaZo.CP.ServerManager.Maintenance
 				return;
 			}
 
-			// Only checking shows the warning, two icon heights under the info icon (72 + 30 =
-			// 102). The render methods hide it once the state leaves Wait4Check or returns to the
-			// start.
+			// Checking shows the warning, two icon heights under the info icon (72 + 30 = 102), and
+			// unchecking hides it. The render methods hide it once the state leaves Wait4Check or
+			// returns to the start.
 			if (check_Unsafe.Checked)
 			{
 				icon_Cleanupwarning.Top = this.icon_Cleanupinfo.Top + (2 * this.icon_Cleanupinfo.Height);
@@ -383,6 +385,11 @@ namespace RentaZo.CP.ServerManager.Maintenance
 				lb_Cleanupwarning.Visible = true;
 				lb_Cleanupwarning.Top = this.icon_Cleanupwarning.Top + labelOffsetToIcon;
 				lb_Cleanupwarning.Height = 4 * this.icon_Cleanupinfo.Height;
+			}
+			else
+			{
+				icon_Cleanupwarning.Visible = false;
+				lb_Cleanupwarning.Visible = false;
 			}
 		}
 
@@ -536,7 +543,10 @@ namespace RentaZo.CP.ServerManager.Maintenance
 			// Draws the border in the form's back color to erase the gray tile outline. The panel
 			// then grows to 80% of the group box (376 for a 471-pixel group) and moves to the
 			// cleanup panel's top, the first slot.
-			ControlPaint.DrawBorder(panelToActivate.CreateGraphics(), panelToActivate.ClientRectangle, this.BackColor, ButtonBorderStyle.Solid);
+			using (var graphics = panelToActivate.CreateGraphics())
+			{
+				ControlPaint.DrawBorder(graphics, panelToActivate.ClientRectangle, this.BackColor, ButtonBorderStyle.Solid);
+			}
 			panelToActivate.Height = (int)(group_Maintenance.Height * 0.8);
 			panelToActivate.Top = panel_Dbcleanup.Top;
 			panelsToHide.ForEach(p => { p.Visible = false; });
@@ -733,7 +743,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
 			finally
 			{
 				// Runs on both outcomes. It re-enables Next, which RenderCleanupPanel turned off
-				// for Running, and renders the result state.
+				// for Running, and renders the result state, which enables Back again.
 				this.btn_Next.Enabled = true;
 				ArrangeControls();
 			}

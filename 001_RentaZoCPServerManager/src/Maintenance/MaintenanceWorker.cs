@@ -36,14 +36,17 @@ namespace RentaZo.CP.ServerManager.Maintenance
             using (Process myP = new Process())
             {
                 myP.StartInfo.FileName = toolFileName;
-                myP.StartInfo.Arguments = toolArguments + " 2>&1";
+                myP.StartInfo.Arguments = toolArguments;
                 myP.StartInfo.CreateNoWindow = true;
                 myP.StartInfo.RedirectStandardError = true;
                 myP.StartInfo.RedirectStandardOutput = true;
                 myP.StartInfo.RedirectStandardInput = false;
                 myP.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 myP.StartInfo.UseShellExecute = false;
+                // The error stream is read beside the output and reported with it, so neither pipe fills up.
+                myP.ErrorDataReceived += P_OutputDataReceived;
                 myP.Start();
+                myP.BeginErrorReadLine();
 
                 while (!myP.StandardOutput.EndOfStream)
                 {
