@@ -178,6 +178,23 @@ namespace RentaZo.CP.Tests
 		}
 
 		[Fact]
+		public void APushConnectionWhoseConnectorIsMissing_DoesNotStopTheStartsSubscriptionsAndCanBeDeleted()
+		{
+			ConnectionInfo orphan = host.NewConnection(UpdateMethod.Push);
+			orphan.ConnectorId = "Removed";
+			Guid missing = DAL.CreateConnection(orphan);
+			Guid git = DAL.CreateConnection(host.NewConnection(UpdateMethod.Push));
+			long subscribed = count("SubscribeConnection");
+
+			// As the service's start does.
+			ContentManager.SubscribePushConnections();
+
+			Assert.True(count("SubscribeConnection") > subscribed);
+			host.Mgt.DeleteConnection(missing);
+			host.Mgt.DeleteConnection(git);
+		}
+
+		[Fact]
 		public void WsIfConfigIsSavedToTheSettingsFile()
 		{
 			IMgtService mgt = host.Mgt;

@@ -79,6 +79,10 @@ namespace RentaZo.CP.Server
         /// Buffercollection that stores the updates.
         /// </summary>
         private Dictionary<Guid, NotificationBuffer> myNotifications;
+        /// <summary>
+        /// Guards myNotifications, which the tick replaces, so it cannot serve as the lock itself.
+        /// </summary>
+        private readonly object notificationsLock = new object();
         private System.Timers.Timer myTimer;
         protected bool disposed = false;
 
@@ -96,7 +100,7 @@ namespace RentaZo.CP.Server
         /// <param name="connectionGuid"></param>
         internal void ContentChanged(Guid connectionGuid)
         {
-            lock (myNotifications)
+            lock (notificationsLock)
             {
                 // A first notice starts a buffer with first and last both set to now. Later
                 // notices only move last, so repeated changes postpone the send but never past the
@@ -147,7 +151,7 @@ namespace RentaZo.CP.Server
         private Dictionary<Guid, NotificationBuffer> swapNotifications()
         {
             Dictionary<Guid, NotificationBuffer> swapped;
-            lock (myNotifications)
+            lock (notificationsLock)
             {
                 swapped = myNotifications;
                 myNotifications = new Dictionary<Guid, NotificationBuffer>();
@@ -157,7 +161,7 @@ namespace RentaZo.CP.Server
 
         private void mergeNotifications(Dictionary<Guid, NotificationBuffer> _notifications)
         {
-            lock (myNotifications)
+            lock (notificationsLock)
             {
                 // A connection present in both dictionaries ends up with one buffer spanning both.
                 // Connections only in the newer dictionary keep their buffer as it is. The

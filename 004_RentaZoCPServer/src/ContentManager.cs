@@ -272,7 +272,8 @@ namespace RentaZo.CP.Server
 			ConnectorDirector connector = ConnectorManager.Instance.GetConnector(connectionInfo.ConnectorId);
 			try
 			{
-				connector.SubscribeConnection(connectionInfo.ConnectionGuid,
+				// A missing/broken connector leaves the connection unsubscribed, as the listing leaves it out.
+				connector?.SubscribeConnection(connectionInfo.ConnectionGuid,
 					new FileInclusionFilter(filters.GetIncludeFilters(), null), Out.ConvertConnectionArray(connectionInfo.ConnectionParams));
 			}
 			catch (Connectors.Interfaces.ContentNotFoundException cnfe)
@@ -287,14 +288,14 @@ namespace RentaZo.CP.Server
 		{
 			BasicContentRules filters = DAL.GetAsBasicContentRules(connectionInfo.ContentRules, connectionInfo.ConnectionGuid);
 			ConnectorDirector connector = ConnectorManager.Instance.GetConnector(connectionInfo.ConnectorId);
-			connector.UpdateConnectionSubscription(connectionInfo.ConnectionGuid,
+			connector?.UpdateConnectionSubscription(connectionInfo.ConnectionGuid,
 				new FileInclusionFilter(filters.GetIncludeFilters(), null), Out.ConvertConnectionArray(connectionInfo.ConnectionParams));
 		}
 
 		internal static void UnsubscribeConnection(RentaZo.CP.Common.MgtInterface.ConnectionInfo connectionInfo)
 		{
 			ConnectorDirector connector = ConnectorManager.Instance.GetConnector(connectionInfo.ConnectorId);
-			connector.UnsubscribeConnection(connectionInfo.ConnectionGuid);
+			connector?.UnsubscribeConnection(connectionInfo.ConnectionGuid);
 		}
 
 		internal static void GetConnectionAndProjectName(Guid connectionGuid, Guid projectGuid, out string connectionName, out string projectName)
@@ -361,6 +362,10 @@ namespace RentaZo.CP.Server
 
 			if (projectReportDir == null)
 			{
+				if (projectName == null)
+				{
+					throw new ArgumentException(String.Format("Project not found (ProjectGuid: {0}).", projectGuid), "projectGuid");
+				}
 				projectReportDir = getValidAndUniqueReportDir(reportLogBasePath, projectName);
 				reportLogBasePath = Path.Combine(reportLogBasePath, projectReportDir);
 				try
@@ -447,11 +452,13 @@ namespace RentaZo.CP.Server
 						Log.WriteInfo("Project push change notification error: the callback URL is not provided for the project.");
 						continue;
 					}
-					var proxy = ContentManager.CreateProxy(callbackUrl);
-					if (proxy.ContentChanged(connectionGuid, projectGuid))
+					using (var proxy = ContentManager.CreateProxy(callbackUrl))
 					{
-						Log.WriteVerbose(string.Format("Disconnect removed project (ConnectionGuid: {0}, ProjectGuid: {1}).", connectionGuid, projectGuid));
-						DAL.DisconnectProject(connectionGuid, projectGuid);
+						if (proxy.ContentChanged(connectionGuid, projectGuid))
+						{
+							Log.WriteVerbose(string.Format("Disconnect removed project (ConnectionGuid: {0}, ProjectGuid: {1}).", connectionGuid, projectGuid));
+							DAL.DisconnectProject(connectionGuid, projectGuid);
+						}
 					}
 				}
 				catch (Exception ex)

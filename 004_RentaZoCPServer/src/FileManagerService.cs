@@ -166,9 +166,9 @@ namespace RentaZo.CP.Server
                 }
                 catch (Exception)
                 {
+                    fileMgtSession.Dispose();
                     if (fileMgtSession.FileStr != null)
                         File.Delete(fileMgtSession.FileStr.Name);
-                    fileMgtSession.Dispose();
 
                     throw;
                 }
@@ -195,6 +195,8 @@ namespace RentaZo.CP.Server
                 {
                     if (fileMgtSession.Zipped)
                     {
+                        // The upload's stream is closed first, so that the file can be moved.
+                        fileMgtSession.FileStr.Close();
                         unzipFile(fileMgtSession.FileStr.Name);
                     }
                 }
@@ -241,7 +243,7 @@ namespace RentaZo.CP.Server
 
                     fileName = GetFileNameWithoutGuid(Path.GetFileName(filePath));
 
-                    fileMgtSession = new FileMgtSession(sessionId, new FileStream(filePath, FileMode.Open), false);
+                    fileMgtSession = new FileMgtSession(sessionId, new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read), false);
 
                     fileSize = (int)fileMgtSession.FileStr.Length;
                     fileMgtSession.FileStr.Position = 0; //Jump to the beginning of the file
@@ -414,7 +416,7 @@ namespace RentaZo.CP.Server
 
                 while (theEntry != null)
                 {
-                    FileStream streamWriter = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+                    using FileStream streamWriter = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 
                     int size;
                     byte[] data = new byte[65536];
@@ -434,6 +436,8 @@ namespace RentaZo.CP.Server
             }
             catch (Exception ex)
             {
+                if (zipStream != null)
+                    zipStream.Close();
                 if (File.Exists(fileName))
                 {
                     File.Delete(fileName);
@@ -442,9 +446,7 @@ namespace RentaZo.CP.Server
                 {
                     File.Move(fileName + ".zip", fileName);
                 }
-                if (zipStream != null)
-                    zipStream.Close();
-                throw new Exception("unable to unzip");
+                throw new Exception("unable to unzip", ex);
             }
         }
         #endregion

@@ -122,9 +122,9 @@ namespace RentaZo.CP.Server
                 }
             }
 
+            stream.Position = foundBytesCount;
             if (isClosedWithNewLine)
             {
-                stream.Position = foundBytesCount;
                 // Read the new line information
                 if (isUnicodeEncoded)
                 {

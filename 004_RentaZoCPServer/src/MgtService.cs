@@ -449,7 +449,7 @@ namespace RentaZo.CP.Server
 			callbackUrl += "/";
 		}
 
-		CpCallbackServiceClient client = new CpCallbackServiceClient(new BasicHttpBinding(), new EndpointAddress(callbackUrl + callbackPath));
+		using CpCallbackServiceClient client = new CpCallbackServiceClient(new BasicHttpBinding(), new EndpointAddress(callbackUrl + callbackPath));
 
 		client.ContentChanged(new Guid("BD43833A-193A-48CE-889A-52CB06791B68"), PROJECT_GUID);
 	}

@@ -42,7 +42,8 @@ namespace RentaZo.CP.WinServiceHost {
             ret.OperationsActivated = ConnectorManager.Instance.FetchConnectorOperationData();
             // This counts every thread in the service process, including those serving this
             // request.
-            ret.ThreadCount = Process.GetCurrentProcess().Threads.Count;
+            using Process process = Process.GetCurrentProcess();
+            ret.ThreadCount = process.Threads.Count;
             return ret;
         }
     }

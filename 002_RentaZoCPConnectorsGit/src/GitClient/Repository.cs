@@ -374,7 +374,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 return true;
             }
 
-            return FileUtils.IsFolder(System.IO.Path.GetDirectoryName(path));
+            return !FileUtils.IsFolder(path) && FileUtils.IsFolder(System.IO.Path.GetDirectoryName(path));
         }
 
 
@@ -1336,6 +1336,10 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             // Obtains the remote branch.
             Branch_ trackedBranch = repo.Branches[remoteBranchName];
+            if (trackedBranch == null)
+            {
+                throw new ArgumentException("The remote branch \"" + remoteBranchName + "\" does not exist.", "localBranchName");
+            }
 
             // Creates a local branch based on the remote one.
             Branch_ localBranch = repo.CreateBranch(localBranchName, trackedBranch.Tip);

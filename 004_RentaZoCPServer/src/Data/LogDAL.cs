@@ -26,7 +26,7 @@ namespace RentaZo.CP.Server.Data
         /// </summary>
         public static void WriteLog(CPLogEntry entry)
         {
-            DbCommand cmd = providerFactory.CreateCommand();
+            using DbCommand cmd = providerFactory.CreateCommand();
             cmd.Connection = SqlCeConnectionPool.Connection;
             cmd.CommandText = "INSERT INTO Log (TimeStamp, Connection, Project, Severity, Event, Info, Details) VALUES (@TimeStamp, @Connection, @Project, @Severity, @Event, @Info, @Details)";
 
