@@ -195,6 +195,41 @@ namespace RentaZo.CP.Tests
 		}
 
 		[Fact]
+		public void ChangeNoticesArrivingWhileTheBatchIsTaken_AreAllKept()
+		{
+			using (var batching = new ContentChangedPreProcessor())
+			{
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				var tick = typeof(ContentChangedPreProcessor).GetMethod("myTimer_Elapsed", flags);
+				var sent = new List<Guid>();
+				batching.OnSignalContentChanged += guids => { lock (sent) sent.AddRange(guids); };
+				var noticed = new[] { new List<Guid>(), new List<Guid>() };
+				var failures = new List<Exception>();
+				DateTime end = DateTime.Now.AddSeconds(2);
+				Func<Action, Thread> loop = step => new Thread(() =>
+				{
+					try
+					{
+						while (DateTime.Now < end)
+							step();
+					}
+					catch (Exception e)
+					{
+						lock (failures) failures.Add(e);
+					}
+				}) { IsBackground = true };
+				var threads = noticed.Select(list => loop(() => { Guid g = Guid.NewGuid(); batching.ContentChanged(g); list.Add(g); }))
+					.Concat(new[] { loop(() => tick.Invoke(batching, new object[] { null, null })) }).ToList();
+				threads.ForEach(t => t.Start());
+
+				Assert.True(threads.All(t => t.Join(TimeSpan.FromSeconds(30))), "a thread hangs");
+				Assert.Empty(failures);
+				var pending = ((System.Collections.IDictionary)typeof(ContentChangedPreProcessor).GetField("myNotifications", flags).GetValue(batching)).Keys.Cast<Guid>();
+				Assert.Equal(noticed.SelectMany(list => list).OrderBy(g => g), pending.Concat(sent).OrderBy(g => g));
+			}
+		}
+
+		[Fact]
 		public void WsIfConfigIsSavedToTheSettingsFile()
 		{
 			IMgtService mgt = host.Mgt;
