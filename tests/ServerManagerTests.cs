@@ -41,7 +41,7 @@ namespace RentaZo.CP.Tests
 
             public RegisteredHost()
             {
-                var hostExe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../005_RentaZoCPWinServiceHost/bin/Debug/RentaZo.CP.WinServiceHost.exe"));
+                var hostExe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../RentaZo.CP.WinServiceHost/bin/Debug/RentaZo.CP.WinServiceHost.exe"));
                 Directory.CreateDirectory(ServicesDir);
                 File.WriteAllLines(Path.Combine(ServicesDir, ServiceName + ".service"), new[] { "Name=" + ServiceName, "PathName=" + hostExe, "StartName=LocalSystem" });
                 Environment.SetEnvironmentVariable("SERVICE_MANAGER_DIR", ServicesDir);
