@@ -9,13 +9,6 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
     using GitClient.Credentials;
     using GitClient.Extensions;
-    
-    using Repository_ = LibGit2Sharp.Repository;
-    using Branch_ = LibGit2Sharp.Branch;
-    using Commit_ = LibGit2Sharp.Commit;
-    using Tree_ = LibGit2Sharp.Tree;
-    using Signature_ = LibGit2Sharp.Signature;    
-
 
     /// <summary>
     /// Represents a Git repository.
@@ -220,9 +213,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                     return head;
                 }
 
-                using (Repository_ repository = new Repository_(workingDirectory))
+                using (LibGit2Sharp.Repository repository = new LibGit2Sharp.Repository(workingDirectory))
                 {
-                    Branch_ current = repository.Branches.FirstOrDefault(b => (b.IsCurrentRepositoryHead));
+                    LibGit2Sharp.Branch current = repository.Branches.FirstOrDefault(b => b.IsCurrentRepositoryHead);
                     if (current == null)
                     {
                         return null;
@@ -255,7 +248,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 throw new ArgumentNullException("path");
             }
 
-            if (!Repository_.IsValid(path))
+            if (!LibGit2Sharp.Repository.IsValid(path))
             {
                 return false;
             }
@@ -294,8 +287,8 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 throw new ArgumentException("The path \"" + workingDirectory + "\" is not a valid git working directory.");
             }
 
-            using (Repository_ repo = new Repository_(workingDirectory))
-            using (Remote origin = repo.Network.Remotes.FirstOrDefault(r => (r.Name == "origin")))
+            using (LibGit2Sharp.Repository repo = new LibGit2Sharp.Repository(workingDirectory))
+            using (Remote origin = repo.Network.Remotes.FirstOrDefault(r => r.Name == "origin"))
             {
                 return origin == null ? null : new Uri(origin.Url);
             }
@@ -324,13 +317,13 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             try
             {
-                var list = Repository_.ListRemoteReferences(
+                var list = LibGit2Sharp.Repository.ListRemoteReferences(
                                 Uri.EscapeUriString(remoteRepositoryUrl.ToString()),
                                 (url, user, cred) => credentialsProvider.GetCredentials());
 
                 return list
                     .Where(x => x.IsLocalBranch)
-                    .Select(x => (GetLocalBranchFriendlyName(x.CanonicalName)));
+                    .Select(x => GetLocalBranchFriendlyName(x.CanonicalName));
             }
             catch (LibGit2SharpException)
             {
@@ -403,7 +396,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
             {
                 FetchOptions =
                 {
-                    CredentialsProvider = ((url, user, cred) => credentialsProvider.GetCredentials()),
+                    CredentialsProvider = (url, user, cred) => credentialsProvider.GetCredentials(),
                     OnProgress = ProgressHandler,
                     OnTransferProgress = TransferProgressHandler,
                     OnUpdateTips = UpdateTipsHandler
@@ -415,7 +408,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
             bool completed = true;
             try
             {
-                Repository_.Clone(
+                LibGit2Sharp.Repository.Clone(
                     Uri.EscapeUriString(this.remoteRepositoryUrl.ToString()),
                     this.workingDirectory, 
                     cloneOptions);
@@ -446,7 +439,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// </returns>
         public bool Fetch(string branchName = null)
         {
-            using (Repository_ repository = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repository = new LibGit2Sharp.Repository(workingDirectory))
             {
                 return this.Fetch(repository);
             }
@@ -463,7 +456,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         {
             CheckWorkingDirectory();
 
-            using (var repository = new Repository_(workingDirectory))
+            using (var repository = new LibGit2Sharp.Repository(workingDirectory))
             {
                 return repository.Branches
                     .Select(branch => branch.ToGitClientBranch())
@@ -499,9 +492,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             CheckWorkingDirectory();
 
-            using (Repository_ repository = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repository = new LibGit2Sharp.Repository(workingDirectory))
             {
-                Branch_ localBranch = repository.Branches[branchName];
+                LibGit2Sharp.Branch localBranch = repository.Branches[branchName];
                 if (localBranch != null)
                 {
                     if (!localBranch.IsTracking)
@@ -541,7 +534,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             CheckWorkingDirectory();
 
-            using (Repository_ repository = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repository = new LibGit2Sharp.Repository(workingDirectory))
             {
                 SyncBranchTip(repository, localBranchName);
             }
@@ -615,9 +608,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             CheckWorkingDirectory();
 
-            using (Repository_ repo = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repo = new LibGit2Sharp.Repository(workingDirectory))
             {
-                Branch_ branch = repo.Branches[branchName];
+                LibGit2Sharp.Branch branch = repo.Branches[branchName];
                 if (branch == null)
                 {
                     throw new ArgumentException("Branch \"" + branchName + "\" not found.", "branchName");
@@ -637,20 +630,20 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
                 // Persist to the repository and return the updated Tree instance 
                 // that represents the staging area.
-                Tree_ stagingTree = repo.ObjectDatabase.CreateTree(treeDefinition);
+                Tree stagingTree = repo.ObjectDatabase.CreateTree(treeDefinition);
 
                 // Commit the staged changes: retrieve the commit author's informations
-                Signature_ lib2GitSignature = signature.ToLibGit2SharpSignature();
+                LibGit2Sharp.Signature libGit2Signature = signature.ToLibGit2SharpSignature();
                 
                 // Producing a commit consists in: 
                 // - a tree object (the content description, stagedTree);
                 // - an author (and a commiter) information;
                 // - a commit log message;
                 // - 0+ parent commit(s): the tip of the branch
-                Commit_ stagedCommit =
+                Commit stagedCommit =
                    repo.ObjectDatabase.CreateCommit(
-                       lib2GitSignature, 
-                       lib2GitSignature,
+                       libGit2Signature, 
+                       libGit2Signature,
                        commitMessage, 
                        stagingTree,
                        new[] { branch.Tip }, 
@@ -685,7 +678,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             CheckWorkingDirectory();
 
-            using (Repository_ repository = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repository = new LibGit2Sharp.Repository(workingDirectory))
             {
                 Push(repository, branchName);
             }
@@ -729,9 +722,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 throw new ArgumentException("\"" + path + "\" is not a valid git path.", "path");
             }
 
-            using (Repository_ repo = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repo = new LibGit2Sharp.Repository(workingDirectory))
             {
-                Branch_ branch = repo.Branches[branchName];
+                LibGit2Sharp.Branch branch = repo.Branches[branchName];
                 if (branch == null)
                 {
                     throw new ArgumentException("Branch \"" + branchName + "\" not found.", "branchName");
@@ -806,9 +799,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 throw new ArgumentException("\"" + path + "\" is not a valid git path.", "path");
             }
 
-            using (Repository_ repo = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repo = new LibGit2Sharp.Repository(workingDirectory))
             {
-                Branch_ branch = repo.Branches[branchName];
+                LibGit2Sharp.Branch branch = repo.Branches[branchName];
                 if (branch == null)
                 {
                     throw new ArgumentException("Branch \"" + branchName + "\" not found.", "branchName");
@@ -1011,7 +1004,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// </param>
         private void Push(IRepository repo, string branchName)
         {
-            Branch_ branch = repo.Branches[branchName];
+            LibGit2Sharp.Branch branch = repo.Branches[branchName];
             if (branch == null)
             {
                 throw new ArgumentException("Branch \"" + branchName + "\" not found.", "branchName");
@@ -1041,7 +1034,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// <b>true</b> when the operation is completed successfully; 
         /// <b>false</b> when the operation is cancelled.
         /// </returns>
-        private bool Fetch(Repository_ repo)
+        private bool Fetch(LibGit2Sharp.Repository repo)
         {
             // Only one CredentialsProvider instance is used during the sequence
             // of transactions that are needed to fetch.
@@ -1051,7 +1044,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             FetchOptions fetchOptions = new FetchOptions()
             {
-                CredentialsProvider = ((url, user, cred) => credentialsProvider.GetCredentials()), 
+                CredentialsProvider = (url, user, cred) => credentialsProvider.GetCredentials(), 
                 OnProgress = ProgressHandler,
                 OnTransferProgress = TransferProgressHandler,
                 OnUpdateTips = UpdateTipsHandler             
@@ -1083,12 +1076,12 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
 
         /// <summary>
-        /// Checks if <b>LocalWorkingDirectory</b> path is pointing to a valid 
+        /// Checks if <b>WorkingDirectory</b> path is pointing to a valid 
         /// Git working directory.
         /// </summary>
         private void CheckWorkingDirectory()
         {
-            if (Repository_.IsValid(WorkingDirectory))
+            if (LibGit2Sharp.Repository.IsValid(WorkingDirectory))
             {
                 return;
             }
@@ -1122,15 +1115,15 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// </returns>
         private List<TreeEntry> GetEntries(TreeEntryTargetType entryType, string branchName, string path, GetTreeEntriesOptions options)
         {
-            using (Repository_ repo = new Repository_(workingDirectory))
+            using (LibGit2Sharp.Repository repo = new LibGit2Sharp.Repository(workingDirectory))
             {
-                Branch_ branch = repo.Branches[branchName];
+                LibGit2Sharp.Branch branch = repo.Branches[branchName];
                 if (branch == null)
                 {
                     throw new ArgumentException("Branch \"" + branchName + "\" not found.", "branchName");
                 }
 
-                Tree_ folderTree = string.IsNullOrEmpty(path) ? branch.Tip.Tree : GetFolderTree(branch, path);
+                Tree folderTree = string.IsNullOrEmpty(path) ? branch.Tip.Tree : GetFolderTree(branch, path);
 
                 return GetTreeEntries(entryType, folderTree, options ?? new GetTreeEntriesOptions());
             }
@@ -1149,7 +1142,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// <returns>
         /// The folder under the specified path.
         /// </returns>
-        private static Tree_ GetFolderTree(Branch_ branch, string path)
+        private static Tree GetFolderTree(LibGit2Sharp.Branch branch, string path)
         {
             LibGit2Sharp.TreeEntry treeEntry = branch.Tip[path];
             if (treeEntry == null)
@@ -1159,7 +1152,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                     "FriendlyName");
             }
 
-            Tree_ result = treeEntry.Target as Tree_;
+            Tree result = treeEntry.Target as Tree;
             if (result != null)
             {
                 return result;
@@ -1186,7 +1179,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// <returns>
         /// The list of the entries under the specified path.
         /// </returns>
-        private static List<TreeEntry> GetTreeEntries(TreeEntryTargetType entryType, Tree_ tree, GetTreeEntriesOptions options)
+        private static List<TreeEntry> GetTreeEntries(TreeEntryTargetType entryType, Tree tree, GetTreeEntriesOptions options)
         {
             if (tree == null)
             {
@@ -1209,7 +1202,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
                 if (options.Recursive && entry.TargetType == TreeEntryTargetType.Tree)
                 {
-                    result.AddRange(GetTreeEntries(entryType, entry.Target as Tree_, options));
+                    result.AddRange(GetTreeEntries(entryType, entry.Target as Tree, options));
                 }
             }
 
@@ -1286,9 +1279,9 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// <param name="localBranchName">
         /// The Local name of the tracking branch.
         /// </param>
-        private static void SyncBranchTip(Repository_ repo, string localBranchName)
+        private static void SyncBranchTip(LibGit2Sharp.Repository repo, string localBranchName)
         {
-            Branch_ localBranch = repo.Branches[localBranchName];
+            LibGit2Sharp.Branch localBranch = repo.Branches[localBranchName];
             if (localBranch == null)
             {
                 throw new ArgumentException("Local branch \"" + localBranchName + "\" not found.", "localBranchName");
@@ -1299,7 +1292,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
                 throw new ArgumentException("The " + localBranchName + " branch is a remote branch.");
             }
 
-            Branch_ remoteBranch = localBranch.TrackedBranch;
+            LibGit2Sharp.Branch remoteBranch = localBranch.TrackedBranch;
             if (remoteBranch == null)
             {
                 throw new ArgumentException("The local branch \"" + localBranchName + "\" is not a tracked branch.", "localBranchName");
@@ -1329,23 +1322,23 @@ namespace RentaZo.CP.Connectors.Git.GitClient
         /// <returns>
         /// Local tracking branch that corresponds the specified name.
         /// </returns>
-        private static Branch CreateTrackingBranch(Repository_ repo, string localBranchName)
+        private static Branch CreateTrackingBranch(LibGit2Sharp.Repository repo, string localBranchName)
         {
             // Gets the remote branch name.
             string remoteBranchName = GetRemoteBranchName(localBranchName);
 
             // Obtains the remote branch.
-            Branch_ trackedBranch = repo.Branches[remoteBranchName];
+            LibGit2Sharp.Branch trackedBranch = repo.Branches[remoteBranchName];
             if (trackedBranch == null)
             {
                 throw new ArgumentException("The remote branch \"" + remoteBranchName + "\" does not exist.", "localBranchName");
             }
 
             // Creates a local branch based on the remote one.
-            Branch_ localBranch = repo.CreateBranch(localBranchName, trackedBranch.Tip);
+            LibGit2Sharp.Branch localBranch = repo.CreateBranch(localBranchName, trackedBranch.Tip);
 
             // Turns it a tracking branch of the remote counterpart that
-            // constitutes a simple example of the Branch.Update method use.
+            // constitutes a simple example of the BranchCollection.Update method use.
             localBranch = repo.Branches.Update(
                 localBranch, 
                 branch => branch.TrackedBranch = trackedBranch.CanonicalName);
@@ -1374,7 +1367,7 @@ namespace RentaZo.CP.Connectors.Git.GitClient
 
             OnProgress(
                 new ProgressEventArgs(
-                    progress.TrimEnd(Array.Empty<char>()), 
+                    progress.TrimEnd(), 
                     0, 
                     0));
 
