@@ -56,7 +56,7 @@ namespace RentaZo.CP.Server
 		    try
 		    {
                 // Let's assume a 3 minute timeout for the DB cleanup action
-		        using (var tokenSource = new System.Threading.CancellationTokenSource((int)TimeSpan.FromMinutes(3).TotalMilliseconds))
+		        using (var tokenSource = new CancellationTokenSource((int)TimeSpan.FromMinutes(3).TotalMilliseconds))
                 {
                     LogDAL.DeleteOldLogs(PurgeLogAfterThisManyDays, cancel: tokenSource.Token);
                 }

@@ -88,7 +88,7 @@ namespace RentaZo.CP.Server
 
         public ContentChangedPreProcessor()
         {
-            myNotifications = new Dictionary<Guid, ContentChangedPreProcessor.NotificationBuffer>();
+            myNotifications = new Dictionary<Guid, NotificationBuffer>();
             myTimer = new System.Timers.Timer(10000); // 10 seconds
             myTimer.Elapsed += new ElapsedEventHandler(myTimer_Elapsed);
             myTimer.Start();
@@ -201,6 +201,6 @@ namespace RentaZo.CP.Server
         }
 
 
-        public delegate void dSignalContentChanged(IEnumerable<Guid> connectionGuid);
+        public delegate void dSignalContentChanged(IEnumerable<Guid> connectionGuids);
     }
 }

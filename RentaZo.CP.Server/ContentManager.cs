@@ -43,8 +43,8 @@ namespace RentaZo.CP.Server
 				}
 
 				Edition activatedEdition = connector.GetActivatedEdition();
-				if (activatedEdition == Connectors.Interfaces.Edition.NotActivated ||
-					(isOnlineProject && activatedEdition == Connectors.Interfaces.Edition.Desktop))
+				if (activatedEdition == Edition.NotActivated ||
+					(isOnlineProject && activatedEdition == Edition.Desktop))
 				{
 					//the connection doesn't support the locally specified project type and so is hidden
 					connectionsWhereConnectorIsMissing.Add(c);
@@ -86,12 +86,12 @@ namespace RentaZo.CP.Server
 
 			Connectors.Interfaces.ContentInfo[] connectorContentInfoArray = connector.GetContentInfoArray(cai);
 
-			ci.Content = connectorContentInfoArray.Select(new Func<Connectors.Interfaces.ContentInfo, ContentLangInfo>((c) =>
+			ci.Content = connectorContentInfoArray.Select(c =>
 			{
 				var targLangCodes = (string.IsNullOrEmpty(c.TargetLangCodes)) ? ci.TargetLangsInProject : Language.GetLangCodesFromCommaSeparatedString(c.TargetLangCodes).ToArray();
 
 				return new ContentLangInfo(c.ContentId, c.Version, c.Name, c.Size, targLangCodes);
-			})).ToArray();
+			}).ToArray();
 
 			return ci;
 		}
@@ -107,7 +107,7 @@ namespace RentaZo.CP.Server
 			{
 				DAL.CreateProject(connectionGuid, projectGuid, projectName, callbackUrl);
 			}
-			else if (string.IsNullOrEmpty(callbackUrl) == false)
+			else if (!string.IsNullOrEmpty(callbackUrl))
 			{
 				DAL.UpdateProject(projectGuid, callbackUrl);
 			}
@@ -452,7 +452,7 @@ namespace RentaZo.CP.Server
 						Log.WriteInfo("Project push change notification error: the callback URL is not provided for the project.");
 						continue;
 					}
-					using (var proxy = ContentManager.CreateProxy(callbackUrl))
+					using (var proxy = CreateProxy(callbackUrl))
 					{
 						if (proxy.ContentChanged(connectionGuid, projectGuid))
 						{
@@ -478,12 +478,12 @@ namespace RentaZo.CP.Server
 				serverUrl += "/";
 
 			var be = new BasicHttpBinding();
-			if (ContentManager.isHttps(serverUrl))
+			if (isHttps(serverUrl))
 			{
 				be.Security.Mode = BasicHttpSecurityMode.Transport;
 			}
 
-			string proxyUrl = serverUrl + ContentManager.serviceRelativeUrl;
+			string proxyUrl = serverUrl + serviceRelativeUrl;
 			var ea = new EndpointAddress(proxyUrl);
 			return new CpCallbackServiceClient(be, ea);
 

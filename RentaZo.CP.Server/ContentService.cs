@@ -50,7 +50,7 @@ namespace RentaZo.CP.Server
 			{
 				opContext.ConnectorId = cnrfe.ConnectorId;
 				logEvent(CPLogSeverity.Error, e, opContext);
-				GenericFault.Throw("Generic", e.Message, false);
+				GenericFault.Throw(GenericFault.CodeEnum.Generic, e.Message, false);
 				return;
 			}
 
@@ -61,7 +61,7 @@ namespace RentaZo.CP.Server
 				opContext.ConnectorId = ce.ConnectorId;
 				opContext.ConnectorErrorCode = ce.ErrorCode;
 				logEvent(CPLogSeverity.Error, e, opContext);
-				GenericFault.Throw("Generic", e.Message, true);
+				GenericFault.Throw(GenericFault.CodeEnum.Generic, e.Message, true);
 				return;
 			}
 
@@ -122,7 +122,7 @@ namespace RentaZo.CP.Server
 
 			// ohterwise:
 			logEvent(CPLogSeverity.Error, e, opContext);
-			GenericFault.Throw("Generic", e.Message, false);
+			GenericFault.Throw(GenericFault.CodeEnum.Generic, e.Message, false);
 		}
 
 		private static void logEvent(CPLogSeverity severity, Exception e, OpContext opContext)
@@ -223,8 +223,7 @@ namespace RentaZo.CP.Server
 				string password;
 				string originalFileFormat;
 				bool canConnect, canUpdateTM;
-				Guid fileGuid = Guid.Empty;
-				fileGuid = ContentManager.ExportContent(connectionGuid, projectGuid, contentId, version, isServerProject, out password, out originalFileFormat, out canConnect, out canUpdateTM);
+				Guid fileGuid = ContentManager.ExportContent(connectionGuid, projectGuid, contentId, version, isServerProject, out password, out originalFileFormat, out canConnect, out canUpdateTM);
 				return new ExportResultInfo(fileGuid, password, originalFileFormat, canConnect, canUpdateTM);
 			}
 			catch (Exception e)

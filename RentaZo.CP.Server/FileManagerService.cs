@@ -20,7 +20,7 @@ namespace RentaZo.CP.Server
 
         static FileManagerService()
         {
-            fileManagerDir_ = ConfigBase<AppConfig>.Instance.FileManagerDir;
+            fileManagerDir_ = AppConfig.Instance.FileManagerDir;
 
             if (!Directory.Exists(FileManagerDir))
                 Directory.CreateDirectory(FileManagerDir);
@@ -149,7 +149,7 @@ namespace RentaZo.CP.Server
             {
                 Log.WriteVerbose("FileManagerService.AddNextFileChunk called.");
 
-                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(fileIdAndSessionId, retainSession: false);
+                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(fileIdAndSessionId, throwIfNoSessionFound: false);
 
                 if (fileMgtSession == null)
                 {
@@ -189,7 +189,7 @@ namespace RentaZo.CP.Server
             {
                 Log.WriteVerbose("FileManagerService.EndChunkedFileUpload called.");
 
-                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(fileIdAndSessionId, retainSession: true);
+                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(fileIdAndSessionId, throwIfNoSessionFound: true);
 
                 try
                 {
@@ -276,7 +276,7 @@ namespace RentaZo.CP.Server
             try
             {
                 Log.WriteVerbose("FileManagerService.GetNextFileChunk called.");
-                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(sessionId, retainSession: false);
+                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(sessionId, throwIfNoSessionFound: false);
                 if (fileMgtSession == null)
                 {
                     throw new InvalidOpSessionException("GetNextFileChunk is called and no chunked info is found in the session. Make sure to call BeginChunkedFileDownload first.");
@@ -287,7 +287,7 @@ namespace RentaZo.CP.Server
                         throw new ArgumentOutOfRangeException("byteCount");
 
                     long remaining = Math.Max(fileMgtSession.FileStr.Length - fileMgtSession.FileStr.Position, 0);
-                    int countToRead = (int)Math.Min((long)byteCount, remaining);
+                    int countToRead = (int)Math.Min(byteCount, remaining);
 
                     byte[] data = new byte[countToRead];
                     int readBytes = fileMgtSession.FileStr.Read(data, 0, countToRead);
@@ -318,7 +318,7 @@ namespace RentaZo.CP.Server
             try
             {
                 Log.WriteVerbose("FileManagerService.EndChunkedFileDownload called.");
-                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(sessionId, retainSession: true);
+                FileMgtSession fileMgtSession = OpSessionManager.Instance.GetSession<FileMgtSession>(sessionId, throwIfNoSessionFound: true);
                 OpSessionManager.Instance.DisposeAndRemoveSession(fileMgtSession.SessionId);
             }
             catch (Exception e)

@@ -114,7 +114,7 @@ namespace RentaZo.CP.Server
             if (!isClosingTagFound)
             {
                 if (throwIfHeaderNotFound)
-                    throw new System.Xml.XmlException("Header not found.");
+                    throw new XmlException("Header not found.");
                 else
                 {
                     stream.Position = 0;
@@ -130,16 +130,16 @@ namespace RentaZo.CP.Server
                 {
                     string eos = "The expected seperator characters not found (ASCII 13, 0, 10, 0)";
                     if (stream.Length < foundBytesCount + 4)
-                        throw new System.Xml.XmlException(eos);
+                        throw new XmlException(eos);
                     stream.Read(tmpBuf, 0, 4);
                     if (tmpBuf[0] != 13 || tmpBuf[1] != 0 || tmpBuf[2] != 10 || tmpBuf[3] != 0)
-                        throw new System.Xml.XmlException(eos);
+                        throw new XmlException(eos);
                 }
                 else
                 {
                     string eos = "The expected seperator characters not found (ASCII 13, 10)";
                     if (stream.Length < foundBytesCount + 2)
-                        throw new System.Xml.XmlException(eos);
+                        throw new XmlException(eos);
                     stream.Read(tmpBuf, 0, 2);
                     if (tmpBuf[0] != 13 || tmpBuf[1] != 10)
                     {
@@ -148,7 +148,7 @@ namespace RentaZo.CP.Server
                             stream.Position -= 1;
                             return;
                         }
-                        throw new System.Xml.XmlException(eos); ;
+                        throw new XmlException(eos);
                     }
                 }
             }

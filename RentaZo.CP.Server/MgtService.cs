@@ -99,7 +99,7 @@ namespace RentaZo.CP.Server
 		}
 		catch (Exception e)
 		{
-			handleException(e, new OpContext("UpdateConnection", String.Format("Failed to update connection"), connectionInfo.ConnectionGuid));
+			handleException(e, new OpContext("UpdateConnection", "Failed to update connection", connectionInfo.ConnectionGuid));
 			throw;
 		}
 	}
@@ -121,7 +121,7 @@ namespace RentaZo.CP.Server
 		}
 		catch (Exception e)
 		{
-			handleException(e, new OpContext("DeleteConnection", String.Format("Failed to delete connection"), connectionGuid));
+			handleException(e, new OpContext("DeleteConnection", "Failed to delete connection", connectionGuid));
 			throw;
 		}
 	}

@@ -64,7 +64,7 @@ namespace RentaZo.CP.Server
 		protected OpSessionManager(string sourceForLog)
 		{
 			this.sourceForLog = sourceForLog;
-			maintenanceTimer = new System.Threading.Timer(
+			maintenanceTimer = new Timer(
 				maintenenceTimerCallback, null, maintenanceTimerInterval, maintenanceTimerInterval);
 		}
 
@@ -102,8 +102,8 @@ namespace RentaZo.CP.Server
             return result;
         }
 
-		/// <summary>With retainSession a missing session raises InvalidOpSessionException; without it the answer is null.</summary>
-		public TSessionType GetSession<TSessionType>(Guid sessionId, bool retainSession)
+		/// <summary>With throwIfNoSessionFound a missing session raises InvalidOpSessionException; without it the answer is null.</summary>
+		public TSessionType GetSession<TSessionType>(Guid sessionId, bool throwIfNoSessionFound)
 			where TSessionType : class
 		{
 			OpSession baseS;
@@ -111,11 +111,11 @@ namespace RentaZo.CP.Server
 			{
 				if (!sessions.TryGetValue(sessionId, out baseS))
 				{
-					if (retainSession)
+					if (throwIfNoSessionFound)
 					{
 						throw new InvalidOpSessionException();
 					}
-					return default(TSessionType);
+					return null;
 				}
 			}
 

@@ -292,7 +292,7 @@ namespace RentaZo.CP.Server.Data
                     dateParam.Value = date;
                     delCmd.ExecuteNonQuery();
                     date = date.AddDays(7);
-                    System.Threading.Thread.Sleep((int)TimeSpan.FromSeconds(2).TotalMilliseconds);
+                    Thread.Sleep((int)TimeSpan.FromSeconds(2).TotalMilliseconds);
                 }
 
                 // The loop's last cut-off can stop up to a week short of lowerLimit, so this

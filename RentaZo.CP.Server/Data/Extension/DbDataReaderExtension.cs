@@ -29,7 +29,7 @@ namespace RentaZo.CP.Server.Data.Extension
         private const string authIdColumnName = "AuthId";
         private const string sourceLangCodeColumnName = "SourceLangCode";
         private const string targetLangCodesColumnName = "TargetLangCodes";
-        private const string connectionParamsCodeColumnName = "ConnectionParams";
+        private const string connectionParamsColumnName = "ConnectionParams";
         private const string contentRulesColumnName = "ContentRules";
         private const string importSettingsColumnName = "ImportSettings";
 
@@ -42,46 +42,42 @@ namespace RentaZo.CP.Server.Data.Extension
         public static Guid GetConnectionGuid(this DbDataReader rdr)
         {
             int guidOrdinal = rdr.GetOrdinal(guidColumnName);
-            Guid connGuid = rdr.GetGuid(guidOrdinal);
-            return connGuid;
+            return rdr.GetGuid(guidOrdinal);
         }
 
         public static string GetConnectionName(this DbDataReader rdr)
         {
             int nameOrdinal = rdr.GetOrdinal(nameColumnName);
-            string connName = rdr.GetString(nameOrdinal);
-            return connName;
+            return rdr.GetString(nameOrdinal);
         }
 
         public static string GetConnectionDescription(this DbDataReader rdr)
         {
             int descriptionOrdinal = rdr.GetOrdinal(descriptionColumnName);
-            string connDescription = rdr.IsDBNull(descriptionOrdinal) ? null : rdr.GetString(descriptionOrdinal);
-            return connDescription;
+            return rdr.IsDBNull(descriptionOrdinal) ? null : rdr.GetString(descriptionOrdinal);
         }
 
         public static UpdateMethod GetUpdateMethod(this DbDataReader rdr)
         {
             int updateMethodOrdinal = rdr.GetOrdinal(updateMethodColumnName);
             // Only the byte 0 maps to DoNothing; any other value, not just 1, becomes Push.
-            UpdateMethod updateMethod = rdr.GetByte(updateMethodOrdinal) == 0 ? UpdateMethod.DoNothing : UpdateMethod.Push;
-            return updateMethod;
+            return rdr.GetByte(updateMethodOrdinal) == 0 ? UpdateMethod.DoNothing : UpdateMethod.Push;
         }
 
         public static string GetAuthId(this DbDataReader rdr)
         {
-            int authIndOrdinal = rdr.GetOrdinal(authIdColumnName);
-            if (!rdr.IsDBNull(authIndOrdinal))
+            int authIdOrdinal = rdr.GetOrdinal(authIdColumnName);
+            if (!rdr.IsDBNull(authIdOrdinal))
             {
-                return rdr.GetString(authIndOrdinal);
+                return rdr.GetString(authIdOrdinal);
             }
             return null;
         }
 
         public static string GetConnectorId(this DbDataReader rdr)
         {
-            int ConnectorIdOrdinal = rdr.GetOrdinal(connectorIdColumnName);
-            return rdr.GetString(ConnectorIdOrdinal);
+            int connectorIdOrdinal = rdr.GetOrdinal(connectorIdColumnName);
+            return rdr.GetString(connectorIdOrdinal);
         }
 
         public static string GetSourceLangCode(this DbDataReader rdr)
@@ -125,10 +121,10 @@ namespace RentaZo.CP.Server.Data.Extension
         public static ConnectionParam[] GetConnectionParams(this DbDataReader rdr)
         {
             //Needs decryption...
-            int connParamsCodeOrdinal = rdr.GetOrdinal(connectionParamsCodeColumnName);
-            if (!rdr.IsDBNull(connParamsCodeOrdinal))
+            int connParamsOrdinal = rdr.GetOrdinal(connectionParamsColumnName);
+            if (!rdr.IsDBNull(connParamsOrdinal))
             {
-                return XmlSerializationHelper.DeserializeArray<ConnectionParam>(rdr.GetString(connParamsCodeOrdinal).Decrypt());
+                return XmlSerializationHelper.DeserializeArray<ConnectionParam>(rdr.GetString(connParamsOrdinal).Decrypt());
             }
             return null;
         }
