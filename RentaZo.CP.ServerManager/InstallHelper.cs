@@ -178,7 +178,7 @@ namespace RentaZo.CP.ServerManager
 
         public static void NetshRemoveUrlacl(string baseAddress, params string[] urlEndings)
         {
-            if (!ServiceHelper.OSSupportsNetshUralc)
+            if (!ServiceHelper.OSSupportsNetshUrlacl)
             {
                 return;
             }
@@ -207,7 +207,7 @@ namespace RentaZo.CP.ServerManager
 
         public static bool NetshAddUrlacl(string baseAddress, string serviceAccountUsername, string sslCertificateThumbprint, string urlEnding)
         {
-            if (!ServiceHelper.OSSupportsNetshUralc)
+            if (!ServiceHelper.OSSupportsNetshUrlacl)
             {
                 return false;
             }

@@ -106,7 +106,7 @@ namespace RentaZo.CP.ServerManager
 						form.EnabledAddressesForContentService, form.EnabledAddressesForManagementService,
 						form.UseHttps, form.CertificateThumbprint, form.ManagementApiKeyConfig, form.CallbackApiKeys);
 
-					if (ServiceHelper.OSSupportsNetshUralc)
+					if (ServiceHelper.OSSupportsNetshUrlacl)
 					{
 						var account = new InstanceProperties(null, true, server.BinaryDir, server.AppDataDir, null, server.Version, server.ServiceName,
 							server.ServiceRunning, null, null, null, string.Empty, null, null, null).GetServiceUserName();

@@ -14,7 +14,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 	{
 		internal static CCServerProperties GetInstalledDefaultCCServer()
 		{
-			CCServerProperties managementServiceProperties = null;
+			CCServerProperties serverProperties = null;
 
 			using var managementClass = new ManagementClass("Win32_Service");
 			using var instances = managementClass.GetInstances();
@@ -23,12 +23,12 @@ namespace RentaZo.CP.ServerManager.Configuration
 				var serviceName = managementObject.GetPropertyValue("Name").ToString();
 				if (serviceName.Equals("rentaZo content connector service", StringComparison.InvariantCultureIgnoreCase))
 				{
-					managementServiceProperties = GetServerProperties(managementObject);
+					serverProperties = GetServerProperties(managementObject);
 					break;
 				}
 			}
 
-			if (managementServiceProperties == null)
+			if (serverProperties == null)
 			{
 				try
 				{
@@ -53,7 +53,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 				catch { }
 			}
 
-			return managementServiceProperties;
+			return serverProperties;
 		}
 
 		internal static bool IsServiceRunning(CCServerProperties instance)

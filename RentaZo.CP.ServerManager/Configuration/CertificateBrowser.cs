@@ -53,8 +53,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 					StoreName storeName = StoreName.My,
 					IWin32Window ownerForm = null)
 		{
-			var result = GetCertificateFromStore(storeLocation, storeName, ownerForm);
-			using (var cert = result)
+			using (var cert = GetCertificateFromStore(storeLocation, storeName, ownerForm))
 			{
 				return cert?.Thumbprint;
 			}

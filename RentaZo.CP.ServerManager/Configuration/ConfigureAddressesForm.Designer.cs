@@ -150,7 +150,7 @@ namespace RentaZo.CP.ServerManager.Configuration
             this.rbHttps.TabIndex = 2;
             this.rbHttps.Text = "HTTPS";
             this.rbHttps.UseVisualStyleBackColor = true;
-            this.rbHttps.CheckedChanged += new System.EventHandler(this.RbSecureTcp_CheckedChanged);
+            this.rbHttps.CheckedChanged += new System.EventHandler(this.RbHttps_CheckedChanged);
             // 
             // rbHttp
             // 

@@ -355,7 +355,6 @@ namespace RentaZo.CP.ServerManager.Configuration
 
             ListViewItem item = apikeyListview.SelectedItems[0];
             string address = item.SubItems[0].Text;
-            string apikey = item.SubItems[1].Text;
             DialogResult result = MessageBox.Show(this, string.Format("Are you sure you want to delete API key for \"{0}\"?", address), "Remove entry", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             if (result == DialogResult.Yes)
             {
@@ -377,7 +376,6 @@ namespace RentaZo.CP.ServerManager.Configuration
 
             ListViewItem item = apikeyListview.SelectedItems[0];
             string address = item.SubItems[0].Text;
-            string apikey = item.SubItems[1].Text;
             string oldApiKey;
             // Edits only rows whose address is in the dictionary, and starts the dialog from the
             // stored key rather than the cell text.
@@ -412,7 +410,7 @@ namespace RentaZo.CP.ServerManager.Configuration
         /// Wired to rbHttps, whose CheckedChanged fires both when it is checked and when it is
         /// unchecked.
         /// </summary>
-        private void RbSecureTcp_CheckedChanged(object sender, EventArgs e)
+        private void RbHttps_CheckedChanged(object sender, EventArgs e)
         {
             UpdateUi();
         }

@@ -105,8 +105,8 @@ namespace RentaZo.CP.ServerManager.Configuration
             {
                 if (existingAddress == ipAddress)
                 {
-                    string message2 = Bridarix.Utils.Application.ResourceMgr.Instance == null ? "This IP address is already in the list." : Bridarix.Utils.Application.ResourceMgr.Instance.GetStringFromDefaultSource("WsIfConfig.IpIsPartOfList");
-                    MessageBox.Show(this.ParentForm, message2, "rentaZo content connector server");
+                    string message = Bridarix.Utils.Application.ResourceMgr.Instance == null ? "This IP address is already in the list." : Bridarix.Utils.Application.ResourceMgr.Instance.GetStringFromDefaultSource("WsIfConfig.IpIsPartOfList");
+                    MessageBox.Show(this.ParentForm, message, "rentaZo content connector server");
                     return;
                 }
             }

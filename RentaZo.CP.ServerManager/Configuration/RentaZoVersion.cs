@@ -274,7 +274,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 			{
 				// The tool's version comes from the file that holds the currently executing
 				// assembly.
-				string toolPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+				string toolPath = Assembly.GetExecutingAssembly().Location;
 				__toolVersion = GetVersion(toolPath);
 			}
 
@@ -307,17 +307,17 @@ namespace RentaZo.CP.ServerManager.Configuration
 		internal static RentaZoVersion GetVersion(string dllPath)
 		{
 			// A missing file yields version 0.0.0.
-			Version linuxVersion = new Version("0.0.0");
+			Version version = new Version("0.0.0");
 			if (File.Exists(dllPath) &&
-				!Version.TryParse(FileVersionInfo.GetVersionInfo(dllPath).FileVersion, out linuxVersion)
+				!Version.TryParse(FileVersionInfo.GetVersionInfo(dllPath).FileVersion, out version)
 			   )
 			{
 				// ProductVersion is used only when FileVersion cannot be parsed, and the Version
 				// constructor throws if ProductVersion cannot be parsed either.
-				linuxVersion = new Version(FileVersionInfo.GetVersionInfo(dllPath).ProductVersion);
+				version = new Version(FileVersionInfo.GetVersionInfo(dllPath).ProductVersion);
 			}
 
-			return new RentaZoVersion(linuxVersion);
+			return new RentaZoVersion(version);
 		}
 	}
 

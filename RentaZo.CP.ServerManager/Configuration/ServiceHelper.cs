@@ -11,7 +11,7 @@ namespace RentaZo.CP.ServerManager.Configuration
 		/// <summary>
 		/// URL reservations (netsh http add urlacl) exist on Windows from Vista on.
 		/// </summary>
-		public static bool OSSupportsNetshUralc
+		public static bool OSSupportsNetshUrlacl
 		{
 			get { return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6; }
 		}
