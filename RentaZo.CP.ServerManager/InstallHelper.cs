@@ -153,9 +153,9 @@ namespace RentaZo.CP.ServerManager
             return null;
         }
 
-        private static void DeleteNamespaceReservation(string address)
+        private static void DeleteNamespaceReservation(string arguments)
         {
-            using Process proc = Process.Start(new ProcessStartInfo("netsh.exe", address)
+            using Process proc = Process.Start(new ProcessStartInfo("netsh.exe", arguments)
             {
                 UseShellExecute = false,
                 WorkingDirectory = Environment.GetFolderPath(Environment.SpecialFolder.System),
@@ -166,14 +166,12 @@ namespace RentaZo.CP.ServerManager
 
         private static void DeleteSslCert(string port)
         {
-            var sslCertAddress = $"http delete sslcert ipport=0.0.0.0:{port}";
-            DeleteNamespaceReservation(sslCertAddress);
+            DeleteNamespaceReservation($"http delete sslcert ipport=0.0.0.0:{port}");
         }
 
         private static void DeleteUrlAcl(string address)
         {
-            var urlAclAddress = $"http delete urlacl url={address}";
-            DeleteNamespaceReservation(urlAclAddress);
+            DeleteNamespaceReservation($"http delete urlacl url={address}");
         }
 
         public static void NetshRemoveUrlacl(string baseAddress, params string[] urlEndings)
@@ -195,10 +193,10 @@ namespace RentaZo.CP.ServerManager
 
             foreach (var urlEnding in urlEndings)
             {
-                string address = $"{"http://"}+:{port}/{urlEnding}";
+                string address = $"http://+:{port}/{urlEnding}";
                 DeleteUrlAcl(address); //https and http are both in the urlacl so wee need to remove both 
 
-                address = $"{"https://"}+:{port}/{urlEnding}";
+                address = $"https://+:{port}/{urlEnding}";
                 DeleteUrlAcl(address);
 
                 DeleteSslCert(port);
@@ -271,24 +269,24 @@ namespace RentaZo.CP.ServerManager
             {
                 throw new ArgumentNullException("connectionString");
             }
-            SqlConnectionStringBuilder proc = new SqlConnectionStringBuilder(connectionString);
+            SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(connectionString);
             sqlServerPort = null;
-            sqlDatabaseName = proc.InitialCatalog;
+            sqlDatabaseName = builder.InitialCatalog;
 
-            if (proc.DataSource.Contains(@"\"))
+            if (builder.DataSource.Contains(@"\"))
             {
-                sqlServerHostName = proc.DataSource.Substring(0, proc.DataSource.LastIndexOf(@"\"));
-                sqlInstanceName = proc.DataSource.Substring(proc.DataSource.LastIndexOf(@"\") + 1);
+                sqlServerHostName = builder.DataSource.Substring(0, builder.DataSource.LastIndexOf(@"\"));
+                sqlInstanceName = builder.DataSource.Substring(builder.DataSource.LastIndexOf(@"\") + 1);
             }
             else
             {
-                sqlServerHostName = proc.DataSource;
+                sqlServerHostName = builder.DataSource;
                 sqlInstanceName = null;
             }
             if (sqlServerHostName.Contains(","))
             {
                 sqlServerPort = int.Parse(sqlServerHostName.Substring(sqlServerHostName.LastIndexOf(",") + 1));
-                sqlServerHostName = sqlServerHostName.Substring(0, proc.DataSource.LastIndexOf(","));
+                sqlServerHostName = sqlServerHostName.Substring(0, builder.DataSource.LastIndexOf(","));
             }
             else if (sqlInstanceName != null && sqlInstanceName.Contains(","))
             {
@@ -305,8 +303,8 @@ namespace RentaZo.CP.ServerManager
             bool useHttps, string certificateThumbprint, WSAPIKeyConfig managementApiKeyConfig,
             Dictionary<string, string> apiKeys)
         {
-            XDocument reader = XDocument.Load(configFilePath);
-            XmlHelpers.RemoveXmlElements(reader, "WsIfConfig_Content",
+            XDocument document = XDocument.Load(configFilePath);
+            XmlHelpers.RemoveXmlElements(document, "WsIfConfig_Content",
                 "WsIfConfig_Mgt", "UseHttps", "CertificateThumbprint", "ContentApiKeyConfig", "ManagementApiKeyConfig", "CallbackApiKeys");
             XElement contentServiceConfig = new XElement("WsIfConfig_Content");
             XElement item = new XElement("IpFilterConfig");
@@ -322,7 +320,7 @@ namespace RentaZo.CP.ServerManager
             item.Add(element);
             contentServiceConfig.Add(item);
             contentServiceConfig.Add(new XElement("BaseAddress", contentServiceAddress));
-            reader.Root.Add(contentServiceConfig);
+            document.Root.Add(contentServiceConfig);
             XElement mgmtServiceConfig = new XElement("WsIfConfig_Mgt");
             item = new XElement("IpFilterConfig");
             item.Add(new XElement("IpFilteringEnabled", isManagementServiceAddressFilteringEnabled));
@@ -337,14 +335,14 @@ namespace RentaZo.CP.ServerManager
             item.Add(element);
             mgmtServiceConfig.Add(item);
             mgmtServiceConfig.Add(new XElement("BaseAddress", managementServiceAddress));
-            reader.Root.Add(mgmtServiceConfig);
+            document.Root.Add(mgmtServiceConfig);
             XElement useHttpsEl = new XElement("UseHttps", useHttps);
-            reader.Root.Add(useHttpsEl);
+            document.Root.Add(useHttpsEl);
             XElement certificateThumbprintEl = new XElement("CertificateThumbprint", certificateThumbprint);
-            reader.Root.Add(certificateThumbprintEl);
+            document.Root.Add(certificateThumbprintEl);
 
-            XElement managementApiKeyConfongEl = new XElement("ManagementApiKeyConfig");
-            managementApiKeyConfongEl.Add(new XElement("ApiKeyEnabled", managementApiKeyConfig.ApiKeyEnabled));
+            XElement managementApiKeyConfigEl = new XElement("ManagementApiKeyConfig");
+            managementApiKeyConfigEl.Add(new XElement("ApiKeyEnabled", managementApiKeyConfig.ApiKeyEnabled));
             XElement managementApiKeyEl = new XElement("EncryptedApiKeys");
             if (managementApiKeyConfig.ApiKeys != null)
             {
@@ -353,8 +351,8 @@ namespace RentaZo.CP.ServerManager
                     managementApiKeyEl.Add(new XElement("string", DPAPIHelper.Encrypt(key, DPAPIHelper.Store.LocalMachine)));
                 }
             }
-            managementApiKeyConfongEl.Add(managementApiKeyEl);
-            reader.Root.Add(managementApiKeyConfongEl);
+            managementApiKeyConfigEl.Add(managementApiKeyEl);
+            document.Root.Add(managementApiKeyConfigEl);
 
             XElement apiKeysEl = new XElement("CallbackApiKeys");
             if (apiKeys != null)
@@ -369,9 +367,9 @@ namespace RentaZo.CP.ServerManager
                     apiKeysEl.Add(apiKeyEl);
                 }
             }
-            reader.Root.Add(apiKeysEl);
+            document.Root.Add(apiKeysEl);
 
-            reader.Save(configFilePath);
+            document.Save(configFilePath);
         }
     }
 }

@@ -66,7 +66,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
 
 			// The database file sits in a fixed folder under the machine-wide application data
 			// folder, not under a per-user folder.
-			var RentaZoCpServerDirectory = System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "rentaZo content connector server");
+			var RentaZoCpServerDirectory = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "rentaZo content connector server");
 			var databaseFilePath = System.IO.Path.Combine(RentaZoCpServerDirectory, "MemoQCPServer.sdf");
 			databaseMaintainanceTool = new DatabaseMaintainanceTool(databaseFilePath);
 			// Repair messages are appended to the console box as they arrive.
@@ -612,8 +612,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
 			this.lb_Importwarning.Height = 4 * this.icon_Importwarning.Height;
 
 			btn_Back.Enabled = false;
-			bool turnOnNextButton = radio_Import.Checked || radio_Export.Checked || radio_Dbcleanup.Checked;
-			btn_Next.Enabled = turnOnNextButton;
+			btn_Next.Enabled = radio_Import.Checked || radio_Export.Checked || radio_Dbcleanup.Checked;
 			this.check_Unsafe.Visible = false;
 			this.check_Unsafe.Checked = false;
 			this.icon_cleanupHelp.Visible = true;
@@ -784,12 +783,12 @@ namespace RentaZo.CP.ServerManager.Maintenance
 			}
 		}
 
-		private void UpdateCleanupCmd(string newline)
+		private void UpdateCleanupCmd(string line)
 		{
 			// Messages that arrive while another tool is active are dropped.
 			if (maintenanceState.toolName == maintenanceStateMachine.Tool_Cleanup)
 			{
-				this.tx_Cleanupcmd.Text += newline + Environment.NewLine;
+				this.tx_Cleanupcmd.Text += line + Environment.NewLine;
 				// Moving the caret to the end and scrolling to it keeps the newest line in view.
 				tx_Cleanupcmd.SelectionStart = tx_Cleanupcmd.Text.Length;
 				tx_Cleanupcmd.ScrollToCaret();

@@ -103,8 +103,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
 
         public MaintenanceState Back(MaintenanceState current)
         {
-            var result = maintenanceStates.FirstOrDefault(m => m.stateName == current.backStateName);
-            return result;
+            return maintenanceStates.FirstOrDefault(m => m.stateName == current.backStateName);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
         {
             worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;
-            worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
+            worker.DoWork += Worker_DoWork;
             worker.RunWorkerCompleted += runWorkerCompleted;
             worker.ProgressChanged += progressChangedEventHandler;
         }
@@ -44,7 +44,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
                 myP.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 myP.StartInfo.UseShellExecute = false;
                 // The error stream is read beside the output and reported with it, so neither pipe fills up.
-                myP.ErrorDataReceived += P_OutputDataReceived;
+                myP.ErrorDataReceived += P_ErrorDataReceived;
                 myP.Start();
                 myP.BeginErrorReadLine();
 
@@ -59,7 +59,7 @@ namespace RentaZo.CP.ServerManager.Maintenance
             }
         }
 
-        private void P_OutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void P_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             worker.ReportProgress(50, e.Data);
         }
